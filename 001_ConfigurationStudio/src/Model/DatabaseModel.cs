@@ -892,8 +892,8 @@ namespace ConfigurationStudio.Model
             }
 
             // Only need to convert endianness if the reader machine endianness is different from the device endianness
-            if((BitConverter.IsLittleEndian  && OnlineDevice != null && OnlineDevice.DeviceEndianness == IccDeviceEndianness.ENDIANNESS_BIG) ||
-               (!BitConverter.IsLittleEndian && OnlineDevice != null && OnlineDevice.DeviceEndianness == IccDeviceEndianness.ENDIANNESS_LITTLE))
+            if((BitConverter.IsLittleEndian  && OnlineDevice != null && OnlineDevice.DeviceEndianness == SytarexDeviceEndianness.BIG_ENDIAN) ||
+               (!BitConverter.IsLittleEndian && OnlineDevice != null && OnlineDevice.DeviceEndianness == SytarexDeviceEndianness.LITTLE_ENDIAN))
             {
                 value = BitConverter.ToUInt16(BitConverter.GetBytes(value).Reverse().ToArray(), 0);
             }
@@ -922,8 +922,8 @@ namespace ConfigurationStudio.Model
             }
 
             // Only need to convert endianness if the reader machine endianness is different from the device endianness
-            if((BitConverter.IsLittleEndian  && OnlineDevice != null && OnlineDevice.DeviceEndianness == IccDeviceEndianness.ENDIANNESS_BIG) ||
-               (!BitConverter.IsLittleEndian && OnlineDevice != null && OnlineDevice.DeviceEndianness == IccDeviceEndianness.ENDIANNESS_LITTLE))
+            if((BitConverter.IsLittleEndian  && OnlineDevice != null && OnlineDevice.DeviceEndianness == SytarexDeviceEndianness.BIG_ENDIAN) ||
+               (!BitConverter.IsLittleEndian && OnlineDevice != null && OnlineDevice.DeviceEndianness == SytarexDeviceEndianness.LITTLE_ENDIAN))
             {
                 value = BitConverter.ToInt16(BitConverter.GetBytes(value).Reverse().ToArray(), 0);
             }
@@ -953,8 +953,8 @@ namespace ConfigurationStudio.Model
             }
 
             // Only need to convert endianness if the reader machine endianness is different from the device endianness
-            if((BitConverter.IsLittleEndian  && OnlineDevice != null && OnlineDevice.DeviceEndianness == IccDeviceEndianness.ENDIANNESS_BIG) ||
-               (!BitConverter.IsLittleEndian && OnlineDevice != null && OnlineDevice.DeviceEndianness == IccDeviceEndianness.ENDIANNESS_LITTLE))
+            if((BitConverter.IsLittleEndian  && OnlineDevice != null && OnlineDevice.DeviceEndianness == SytarexDeviceEndianness.BIG_ENDIAN) ||
+               (!BitConverter.IsLittleEndian && OnlineDevice != null && OnlineDevice.DeviceEndianness == SytarexDeviceEndianness.LITTLE_ENDIAN))
             {
                 value = BitConverter.ToUInt32(BitConverter.GetBytes(value).Reverse().ToArray(), 0);
             }
@@ -983,8 +983,8 @@ namespace ConfigurationStudio.Model
             }
 
             // Only need to convert endianness if the reader machine endianness is different from the device endianness
-            if((BitConverter.IsLittleEndian  && OnlineDevice != null && OnlineDevice.DeviceEndianness == IccDeviceEndianness.ENDIANNESS_BIG) ||
-               (!BitConverter.IsLittleEndian && OnlineDevice != null && OnlineDevice.DeviceEndianness == IccDeviceEndianness.ENDIANNESS_LITTLE))
+            if((BitConverter.IsLittleEndian  && OnlineDevice != null && OnlineDevice.DeviceEndianness == SytarexDeviceEndianness.BIG_ENDIAN) ||
+               (!BitConverter.IsLittleEndian && OnlineDevice != null && OnlineDevice.DeviceEndianness == SytarexDeviceEndianness.LITTLE_ENDIAN))
             {
                 value = BitConverter.ToInt32(BitConverter.GetBytes(value).Reverse().ToArray(), 0);
             }
@@ -1014,8 +1014,8 @@ namespace ConfigurationStudio.Model
             }
 
             // Only need to convert endianness if the reader machine endianness is different from the device endianness
-            if((BitConverter.IsLittleEndian  && OnlineDevice != null && OnlineDevice.DeviceEndianness == IccDeviceEndianness.ENDIANNESS_BIG) ||
-               (!BitConverter.IsLittleEndian && OnlineDevice != null && OnlineDevice.DeviceEndianness == IccDeviceEndianness.ENDIANNESS_LITTLE))
+            if((BitConverter.IsLittleEndian  && OnlineDevice != null && OnlineDevice.DeviceEndianness == SytarexDeviceEndianness.BIG_ENDIAN) ||
+               (!BitConverter.IsLittleEndian && OnlineDevice != null && OnlineDevice.DeviceEndianness == SytarexDeviceEndianness.LITTLE_ENDIAN))
             {
                 value = BitConverter.ToSingle(BitConverter.GetBytes(value).Reverse().ToArray(), 0);
             }
@@ -1269,8 +1269,8 @@ namespace ConfigurationStudio.Model
             if(!alreadyDirty)
             {
                 // Only need to convert endianness if the reader machine endianness is different from the device endianness
-                if((BitConverter.IsLittleEndian  && OnlineDevice != null && OnlineDevice.DeviceEndianness == IccDeviceEndianness.ENDIANNESS_BIG) ||
-                   (!BitConverter.IsLittleEndian && OnlineDevice != null && OnlineDevice.DeviceEndianness == IccDeviceEndianness.ENDIANNESS_LITTLE))
+                if((BitConverter.IsLittleEndian  && OnlineDevice != null && OnlineDevice.DeviceEndianness == SytarexDeviceEndianness.BIG_ENDIAN) ||
+                   (!BitConverter.IsLittleEndian && OnlineDevice != null && OnlineDevice.DeviceEndianness == SytarexDeviceEndianness.LITTLE_ENDIAN))
                 {
                     if(DiagnosticsDatabaseSize > 0 && index >= DiagnosticsDatabaseOffsetAddress && (index - DiagnosticsDatabaseOffsetAddress) < (DiagnosticsDatabaseSize/2))
                     {
@@ -1354,8 +1354,8 @@ namespace ConfigurationStudio.Model
             if(!alreadyDirty)
             {
                 // Only need to convert endianness if the reader machine endianness is different from the device endianness
-                if((BitConverter.IsLittleEndian  && OnlineDevice != null && OnlineDevice.DeviceEndianness == IccDeviceEndianness.ENDIANNESS_BIG) ||
-                   (!BitConverter.IsLittleEndian && OnlineDevice != null && OnlineDevice.DeviceEndianness == IccDeviceEndianness.ENDIANNESS_LITTLE))
+                if((BitConverter.IsLittleEndian  && OnlineDevice != null && OnlineDevice.DeviceEndianness == SytarexDeviceEndianness.BIG_ENDIAN) ||
+                   (!BitConverter.IsLittleEndian && OnlineDevice != null && OnlineDevice.DeviceEndianness == SytarexDeviceEndianness.LITTLE_ENDIAN))
                 {
                     if(DiagnosticsDatabaseSize > 0 && index >= DiagnosticsDatabaseOffsetAddress && (index - DiagnosticsDatabaseOffsetAddress) < (DiagnosticsDatabaseSize/2))
                     {
@@ -1438,8 +1438,8 @@ namespace ConfigurationStudio.Model
             if(!alreadyDirty)
             {
                 // Only need to convert endianness if the reader machine endianness is different from the device endianness
-                if((BitConverter.IsLittleEndian  && OnlineDevice != null && OnlineDevice.DeviceEndianness == IccDeviceEndianness.ENDIANNESS_BIG) ||
-                   (!BitConverter.IsLittleEndian && OnlineDevice != null && OnlineDevice.DeviceEndianness == IccDeviceEndianness.ENDIANNESS_LITTLE))
+                if((BitConverter.IsLittleEndian  && OnlineDevice != null && OnlineDevice.DeviceEndianness == SytarexDeviceEndianness.BIG_ENDIAN) ||
+                   (!BitConverter.IsLittleEndian && OnlineDevice != null && OnlineDevice.DeviceEndianness == SytarexDeviceEndianness.LITTLE_ENDIAN))
                 {
                     if(DiagnosticsDatabaseSize > 0 && index >= DiagnosticsDatabaseOffsetAddress && (index - DiagnosticsDatabaseOffsetAddress) < (DiagnosticsDatabaseSize/4))
                     {
@@ -1520,8 +1520,8 @@ namespace ConfigurationStudio.Model
             if(!alreadyDirty)
             {
                 // Only need to convert endianness if the reader machine endianness is different from the device endianness
-                if((BitConverter.IsLittleEndian  && OnlineDevice != null && OnlineDevice.DeviceEndianness == IccDeviceEndianness.ENDIANNESS_BIG) ||
-                   (!BitConverter.IsLittleEndian && OnlineDevice != null && OnlineDevice.DeviceEndianness == IccDeviceEndianness.ENDIANNESS_LITTLE))
+                if((BitConverter.IsLittleEndian  && OnlineDevice != null && OnlineDevice.DeviceEndianness == SytarexDeviceEndianness.BIG_ENDIAN) ||
+                   (!BitConverter.IsLittleEndian && OnlineDevice != null && OnlineDevice.DeviceEndianness == SytarexDeviceEndianness.LITTLE_ENDIAN))
                 {
                     if(DiagnosticsDatabaseSize > 0 && index >= DiagnosticsDatabaseOffsetAddress && (index - DiagnosticsDatabaseOffsetAddress) < (DiagnosticsDatabaseSize/4))
                     {
@@ -1603,8 +1603,8 @@ namespace ConfigurationStudio.Model
             if(!alreadyDirty)
             {
                 // Only need to convert endianness if the reader machine endianness is different from the device endianness
-                if((BitConverter.IsLittleEndian  && OnlineDevice != null && OnlineDevice.DeviceEndianness == IccDeviceEndianness.ENDIANNESS_BIG) ||
-                   (!BitConverter.IsLittleEndian && OnlineDevice != null && OnlineDevice.DeviceEndianness == IccDeviceEndianness.ENDIANNESS_LITTLE))
+                if((BitConverter.IsLittleEndian  && OnlineDevice != null && OnlineDevice.DeviceEndianness == SytarexDeviceEndianness.BIG_ENDIAN) ||
+                   (!BitConverter.IsLittleEndian && OnlineDevice != null && OnlineDevice.DeviceEndianness == SytarexDeviceEndianness.LITTLE_ENDIAN))
                 {
                     if(DiagnosticsDatabaseSize > 0 && index >= DiagnosticsDatabaseOffsetAddress && (index - DiagnosticsDatabaseOffsetAddress) < (DiagnosticsDatabaseSize/4))
                     {
@@ -1881,7 +1881,7 @@ namespace ConfigurationStudio.Model
 
             // Make sure we are in a sane state
             if(device != null &&
-               device.DataInterface.GetConnectionStatus() == Device_Interfaces.InterfaceConnectionStatus.INTERFACE_CONNECTION_INITIALIZED &&
+               device.DataInterface.GetConnectionStatus() == Device_Interfaces.InterfaceConnectionStatus.CONNECTED_READY &&
                length > 0 &&
                ((DiagnosticsDatabaseSize > 0 && address >= DiagnosticsDatabaseOffsetAddress && (address - DiagnosticsDatabaseOffsetAddress) < DiagnosticsDatabaseSize) ||
                (address >= 0 && address < DatabaseSize)))
@@ -1945,7 +1945,7 @@ namespace ConfigurationStudio.Model
 
             // Make sure we are in a sane state
             if(device != null &&
-               device.DataInterface.GetConnectionStatus() == Device_Interfaces.InterfaceConnectionStatus.INTERFACE_CONNECTION_INITIALIZED &&
+               device.DataInterface.GetConnectionStatus() == Device_Interfaces.InterfaceConnectionStatus.CONNECTED_READY &&
                length > 0 &&
                ((DiagnosticsDatabaseSize > 0 && address >= DiagnosticsDatabaseOffsetAddress && (address - DiagnosticsDatabaseOffsetAddress) < DiagnosticsDatabaseSize) ||
                (address >= 0 && address < DatabaseSize)))
@@ -2078,11 +2078,11 @@ namespace ConfigurationStudio.Model
                 if(device.DataInterface.CanDoInterfaceOperations)
                 {
                     bool   commStatus;
-                    Device_Interfaces.BaseManagementInterface.IccDeviceStatus deviceStatus;
+                    Device_Interfaces.BaseManagementInterface.SytarexDeviceStatus deviceStatus;
 
                     // Check that the device is still online
                     Device_Interfaces.InterfaceConnectionStatus deviceStatusCode = device.DataInterface.GetConnectionStatus();
-                    if(deviceStatusCode == Device_Interfaces.InterfaceConnectionStatus.INTERFACE_CONNECTION_INITIALIZED)
+                    if(deviceStatusCode == Device_Interfaces.InterfaceConnectionStatus.CONNECTED_READY)
                     {
                         commErr = false;
 
@@ -2090,12 +2090,12 @@ namespace ConfigurationStudio.Model
                         if(device.ProductId == 1025u)
                         {
                             // Check if the device is in bootloader or application or warmboot wait mode
-                            if(device.ManagementInterface.GetConnectionStatus() != Device_Interfaces.InterfaceConnectionStatus.INTERFACE_CONNECTION_INITIALIZED ||
+                            if(device.ManagementInterface.GetConnectionStatus() != Device_Interfaces.InterfaceConnectionStatus.CONNECTED_READY ||
                                !device.ManagementInterface.GetDeviceStatus(out deviceStatus))
                             {
                                 commErr = true;
                             }
-                            else if(deviceStatus != Device_Interfaces.BaseManagementInterface.IccDeviceStatus.ICC_DEVICE_BOOTLOADER)
+                            else if(deviceStatus != Device_Interfaces.BaseManagementInterface.SytarexDeviceStatus.BOOTLOADER_MODE)
                             {
                                 deviceReady = true;
 
@@ -2125,7 +2125,7 @@ namespace ConfigurationStudio.Model
                             deviceReady = true;
                         }
                     }
-                    else if(deviceStatusCode == Device_Interfaces.InterfaceConnectionStatus.INTERFACE_CONNECTION_INITIALIZATION_WAIT)
+                    else if(deviceStatusCode == Device_Interfaces.InterfaceConnectionStatus.CONNECTED_NOT_READY)
                     {
                         commErr = false;
                     }

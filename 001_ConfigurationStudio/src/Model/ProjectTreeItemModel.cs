@@ -1,4 +1,4 @@
-using ConfigurationStudio.Model.DatabaseModel;
+using static ConfigurationStudio.Model.DatabaseModel;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -966,7 +966,7 @@ namespace ConfigurationStudio.Model
                 {
                     if (RootXmlEntries.ContainsKey(entryPair.Key))
                     {
-                        if (entryPair.Value.EntryType == XmlEntryModel.XmlEntryTypes.Element)
+                        if (entryPair.Value.EntryType == XmlEntryModel.XmlEntryTypes.Content)
                         {
                             RootXmlEntries[entryPair.Key].Contents.Add(entryPair.Value);
                         }
@@ -996,7 +996,7 @@ namespace ConfigurationStudio.Model
                 {
                     if (RootXmlEntries.ContainsKey(entry.Key))
                     {
-                        if (entry.Value.EntryType == XmlEntryModel.XmlEntryTypes.Element)
+                        if (entry.Value.EntryType == XmlEntryModel.XmlEntryTypes.Content)
                         {
                             // Matches are collected first because removing from Contents while
                             // enumerating it would throw. Every entry for which IsMatch holds is
@@ -1416,7 +1416,7 @@ namespace ConfigurationStudio.Model
                     {
                         if (RootXmlEntries.ContainsKey(entryPair.Key))
                         {
-                            if (entryPair.Value.EntryType == XmlEntryModel.XmlEntryTypes.Element)
+                            if (entryPair.Value.EntryType == XmlEntryModel.XmlEntryTypes.Content)
                             {
                                 RootXmlEntries[entryPair.Key].Contents.Add(entryPair.Value);
                             }

@@ -105,8 +105,8 @@ namespace ConfigurationStudio.ViewModel
 					
 					// Bytes are reversed when the host and device byte order are the same, and
 					// used as read otherwise. With no online device they are always used as read.
-					if (((BitConverter.IsLittleEndian == true) && (this._database.OnlineDevice != null) && (this._database.OnlineDevice.DeviceEndianness == SolbeVo.Device_Discovery.IccDeviceEndianness.LittleEndian))
-					 || ((BitConverter.IsLittleEndian == false) && (this._database.OnlineDevice != null) && (this._database.OnlineDevice.DeviceEndianness == SolbeVo.Device_Discovery.IccDeviceEndianness.BigEndian)))
+					if (((BitConverter.IsLittleEndian == true) && (this._database.OnlineDevice != null) && (this._database.OnlineDevice.DeviceEndianness == SolbeVo.Device_Discovery.SytarexDeviceEndianness.LITTLE_ENDIAN))
+					 || ((BitConverter.IsLittleEndian == false) && (this._database.OnlineDevice != null) && (this._database.OnlineDevice.DeviceEndianness == SolbeVo.Device_Discovery.SytarexDeviceEndianness.BIG_ENDIAN)))
 					{
 						ret = BitConverter.ToUInt32(data.Reverse().ToArray(), 0);
 					}
@@ -133,8 +133,8 @@ namespace ConfigurationStudio.ViewModel
 				{
 					data = this._database.GetBytes((this.Address + 4), 4);
 					
-					if (((BitConverter.IsLittleEndian == true) && (this._database.OnlineDevice != null) && (this._database.OnlineDevice.DeviceEndianness == SolbeVo.Device_Discovery.IccDeviceEndianness.LittleEndian))
-					 || ((BitConverter.IsLittleEndian == false) && (this._database.OnlineDevice != null) && (this._database.OnlineDevice.DeviceEndianness == SolbeVo.Device_Discovery.IccDeviceEndianness.BigEndian)))
+					if (((BitConverter.IsLittleEndian == true) && (this._database.OnlineDevice != null) && (this._database.OnlineDevice.DeviceEndianness == SolbeVo.Device_Discovery.SytarexDeviceEndianness.LITTLE_ENDIAN))
+					 || ((BitConverter.IsLittleEndian == false) && (this._database.OnlineDevice != null) && (this._database.OnlineDevice.DeviceEndianness == SolbeVo.Device_Discovery.SytarexDeviceEndianness.BIG_ENDIAN)))
 					{
 						ret = BitConverter.ToUInt32(data.Reverse().ToArray(), 0);
 					}
@@ -161,8 +161,8 @@ namespace ConfigurationStudio.ViewModel
 				{
 					data = this._database.GetBytes((this.Address + 8), 4);
 					
-					if (((BitConverter.IsLittleEndian == true) && (this._database.OnlineDevice != null) && (this._database.OnlineDevice.DeviceEndianness == SolbeVo.Device_Discovery.IccDeviceEndianness.LittleEndian))
-					 || ((BitConverter.IsLittleEndian == false) && (this._database.OnlineDevice != null) && (this._database.OnlineDevice.DeviceEndianness == SolbeVo.Device_Discovery.IccDeviceEndianness.BigEndian)))
+					if (((BitConverter.IsLittleEndian == true) && (this._database.OnlineDevice != null) && (this._database.OnlineDevice.DeviceEndianness == SolbeVo.Device_Discovery.SytarexDeviceEndianness.LITTLE_ENDIAN))
+					 || ((BitConverter.IsLittleEndian == false) && (this._database.OnlineDevice != null) && (this._database.OnlineDevice.DeviceEndianness == SolbeVo.Device_Discovery.SytarexDeviceEndianness.BIG_ENDIAN)))
 					{
 						ret = BitConverter.ToUInt32(data.Reverse().ToArray(), 0);
 					}

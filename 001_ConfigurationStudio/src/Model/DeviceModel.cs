@@ -1,0 +1,19 @@
+namespace ConfigurationStudio.Model
+{
+    /// <summary>
+    /// Tree item for a gateway device of the project; its id is the device's product id.
+    /// </summary>
+    public class DeviceModel : ProjectTreeItemModel
+    {
+        public DeviceModel(ProjectModel parentProject, uint id, string name, string imageUri)
+            : base(parentProject, id, true, name, imageUri, true, false, true, false)
+        {
+            CompatibilityType = CompatiblityTypes.DEVICE;
+        }
+
+        public DeviceModel(DeviceModel device)
+            : base(device)
+        {
+        }
+    }
+}
