@@ -1,6 +1,5 @@
-using System;
 using System.Collections.Generic;
-using SolbeVo;
+using ConfigurationStudio.Stubs;
 using SolbeVo.Device_Discovery;
 using SolbeVo.Device_Interfaces;
 using Xunit;
@@ -9,12 +8,6 @@ namespace ConfigurationStudio.Tests
 {
     public class DeviceInterfaceTests
     {
-        private class ReachableDevice : IccOnlineDevice
-        {
-            public ReachableDevice() : base("Test", "1", 1025u, new Version(1, 0, 0, 0), SytarexDeviceEndianness.LITTLE_ENDIAN) { }
-            public void Reach(bool reachable) { SetReachable(reachable); }
-        }
-
         private class OperatingInterface : BaseDataInterface
         {
             public OperatingInterface(IActiveDevice device) : base(device) { }
@@ -26,18 +19,18 @@ namespace ConfigurationStudio.Tests
         [Fact]
         public void ConnectionStatusFollowsDeviceOptInAndReachability()
         {
-            var device = new ReachableDevice();
+            var device = new StandInDevice(1025u, "1.1");
             Assert.Equal(InterfaceConnectionStatus.CONNECTION_UNAVAILABLE, new OperatingInterface(null).GetConnectionStatus());
             Assert.Equal(InterfaceConnectionStatus.CONNECTION_UNAVAILABLE, new BaseDataInterface(device).GetConnectionStatus());
             Assert.Equal(InterfaceConnectionStatus.CONNECTED_READY, new OperatingInterface(device).GetConnectionStatus());
-            device.Reach(false);
+            device.Detach();
             Assert.Equal(InterfaceConnectionStatus.CONNECTION_ERROR, new OperatingInterface(device).GetConnectionStatus());
         }
 
         [Fact]
         public void ProgressAndCancelCallbacksAreOptional()
         {
-            var dataInterface = new OperatingInterface(new ReachableDevice());
+            var dataInterface = new OperatingInterface(new StandInDevice(1025u, "1.1"));
             dataInterface.Progress(10, "none");
             Assert.False(dataInterface.Cancelled());
 

@@ -240,6 +240,11 @@ namespace SolbeVo.Device_Interfaces
             UNAUTHORIZED_EXECUTION_ERROR,
 
             /// <summary>
+            /// Device in bootloader mode.
+            /// </summary>
+            BOOTLOADER_MODE,
+
+            /// <summary>
             /// Status unknown
             /// </summary>
             STATUS_UNKNOWN = 0xFF
@@ -461,6 +466,8 @@ namespace SolbeVo.Device_Interfaces
                     return "Host Communication Error";
                 case SytarexDeviceStatus.UNAUTHORIZED_EXECUTION_ERROR:
                     return "Unauthorized Execution Error";
+                case SytarexDeviceStatus.BOOTLOADER_MODE:
+                    return "Bootloader Mode";
                 case SytarexDeviceStatus.STATUS_UNKNOWN:
                     return "Status Unknown";
                 default:
