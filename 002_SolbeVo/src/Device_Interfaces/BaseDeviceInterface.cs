@@ -240,7 +240,7 @@ namespace SolbeVo.Device_Interfaces
             UNAUTHORIZED_EXECUTION_ERROR,
 
             /// <summary>
-            /// Device running its bootloader.
+            /// Device in bootloader mode.
             /// </summary>
             BOOTLOADER_MODE,
 
