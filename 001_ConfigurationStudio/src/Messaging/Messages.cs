@@ -115,6 +115,23 @@ namespace ConfigurationStudio.Messaging
     }
 
     /// <summary>
+    /// Tells the main window that work has started (isBusy true) or ended (false); the status bar
+    /// shows the text while the work runs.
+    /// </summary>
+    public class AppStatusMessage : GalaSoft.MvvmLight.Messaging.MessageBase
+    {
+        public bool IsBusy { get; private set; }
+
+        public string StatusText { get; private set; }
+
+        public AppStatusMessage(bool isBusy, string statusText)
+        {
+            this.IsBusy = isBusy;
+            this.StatusText = statusText;
+        }
+    }
+
+    /// <summary>
     /// Generic dialog request whose callback gets back the result with the same Content instance
     /// the message was sent with.
     /// </summary>
