@@ -506,6 +506,27 @@ namespace ConfigurationStudio.View
 		}
 	}
 
+	/// <summary>
+	/// Gives a group's priority options from GroupParamsPriorityOptions; values are the dictionary
+	/// and the group name.
+	/// </summary>
+	public class GroupPriorityOptionsConverter : IMultiValueConverter
+	{
+		public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+		{
+			ObservableDictionary<string, System.Collections.ObjectModel.ObservableCollection<ParameterListViewModel.PriorityDriveParameter.ScanPriority>> options =
+				values[0] as ObservableDictionary<string, System.Collections.ObjectModel.ObservableCollection<ParameterListViewModel.PriorityDriveParameter.ScanPriority>>;
+			string groupName = (values[1] as string) ?? string.Empty;
+
+			return (options != null && options.ContainsKey(groupName)) ? options[groupName] : null;
+		}
+
+		public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)
+		{
+			throw new NotSupportedException();
+		}
+	}
+
 	public class ParameterGroupHeaderTemplateSelector : DataTemplateSelector
 	{
 		public override DataTemplate SelectTemplate(object item, DependencyObject container)

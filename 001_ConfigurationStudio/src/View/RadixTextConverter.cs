@@ -4,7 +4,7 @@ using System.Text;
 using System.Windows;
 using System.Windows.Data;
 using System.Globalization;
-using ConfigurationStudio.Model.DatabaseModel;
+using static ConfigurationStudio.Model.DatabaseModel;
 
 namespace ConfigurationStudio.View
 {

@@ -1,4 +1,4 @@
-using ConfigurationStudio.Model.DatabaseModel;
+using static ConfigurationStudio.Model.DatabaseModel;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using System;
@@ -38,6 +38,12 @@ namespace ConfigurationStudio.ViewModel
             UPDATE,     // Manage the parameter data stored in memory
             VIEW,       // Only view the parameter data stored in memory
             MONITOR     // Same as VIEW but for monitoring purposes
+        }
+
+        public enum DisplayRadix
+        {
+            Decimal = 0,
+            Hex = 1
         }
 
         #endregion Enums
@@ -1033,14 +1039,13 @@ namespace ConfigurationStudio.ViewModel
         #region Event Handlers
 
         /// <summary>
-        /// Only a single-item Add is handled, which happens when AddParameter creates a group's
-        /// entry. In-place replacements made through the indexer raise other actions, so they are
-        /// ignored here.
+        /// A single-item Add (AddParameter creates a group's entry) or Replace (a group value is
+        /// written through the indexer) pushes the group's value onto its parameters.
         /// </summary>
         private void HandleGroupSelectionCollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
             if ((e != null) && 
-                (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Add) && 
+                (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Add || e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Replace) && 
                 (e.NewItems != null) &&
                 (e.NewItems.Count == 1))
             {
@@ -1054,7 +1059,7 @@ namespace ConfigurationStudio.ViewModel
         private void HandleGroupPriorityCollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
             if ((e != null) &&
-                (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Add) &&
+                (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Add || e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Replace) &&
                 (e.NewItems != null) &&
                 (e.NewItems.Count == 1))
             {
@@ -1346,9 +1351,8 @@ namespace ConfigurationStudio.ViewModel
                 {
                     if (groupVal.Value)
                     {
-                        // Assigning through the indexer replaces the entry in place rather than
-                        // adding it, so HandleGroupSelectionCollectionChanged does not push this
-                        // value back onto the group's parameters.
+                        // HandleGroupSelectionCollectionChanged pushes this value back onto the
+                        // group's parameters, which already hold it.
                         GroupParamsSelected[groupName] = parameter.Selected;
                     }
                     else
