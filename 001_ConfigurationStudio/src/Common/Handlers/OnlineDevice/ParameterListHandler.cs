@@ -91,7 +91,7 @@ namespace ConfigurationStudio.Common.Handlers.OnlineDevice
                     else if (((operation == ParameterOperations.BACKUP) && !Backup(device, viewModel)) ||
                              ((operation == ParameterOperations.RESTORE) && !Restore(device, viewModel)))
                     {
-                        MessageBox.Show(Application.Current.MainWindow, viewModel.WindowTitle + " failed.", Utilities.GetApplicationTitle(), MessageBoxButton.OK, MessageBoxImage.Error);
+                        Messenger.Default.Send(new DialogMessage(viewModel.WindowTitle + " failed.", null) { Caption = Utilities.GetApplicationTitle(), Icon = MessageBoxImage.Error });
                     }
                     break;
                 case ParameterActions.SAVE:
