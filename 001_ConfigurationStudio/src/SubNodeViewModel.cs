@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ConfigurationStudio.Model;
-using ConfigurationStudio.Properties;
 using ConfigurationStudio.ViewModel;
 
 namespace ConfigurationStudio

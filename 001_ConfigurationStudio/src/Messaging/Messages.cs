@@ -155,4 +155,21 @@ namespace ConfigurationStudio.Messaging
             }
         }
     }
+
+    /// <summary>
+    /// Tells the main window that a background operation started (IsBusy true) or ended, with the
+    /// same text both times.
+    /// </summary>
+    public class AppStatusMessage : GalaSoft.MvvmLight.Messaging.MessageBase
+    {
+        public bool IsBusy { get; private set; }
+
+        public string StatusText { get; private set; }
+
+        public AppStatusMessage(bool isBusy, string statusText)
+        {
+            this.IsBusy = isBusy;
+            this.StatusText = statusText;
+        }
+    }
 }

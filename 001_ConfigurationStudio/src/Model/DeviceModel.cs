@@ -5,6 +5,12 @@ namespace ConfigurationStudio.Model
     /// </summary>
     public class DeviceModel : ProjectTreeItemModel
     {
+        /// <summary>
+        /// The device's database as the catalog describes it; every device added to a project gets
+        /// a copy of it. Null for a device without a database.
+        /// </summary>
+        public DatabaseModel Database { get; set; }
+
         public DeviceModel(ProjectModel parentProject, uint id, string name, string imageUri)
             : base(parentProject, id, true, name, imageUri, true, false, true, false)
         {
@@ -14,6 +20,7 @@ namespace ConfigurationStudio.Model
         public DeviceModel(DeviceModel device)
             : base(device)
         {
+            Database = device.Database;
         }
     }
 }

@@ -1,8 +1,5 @@
 #region Using Directives
 
-using ConfigurationStudio.Common;
-using ConfigurationStudio.Common.Handlers.OfflineDevice;
-using ConfigurationStudio.Common.Handlers.OnlineDevice;
 using ConfigurationStudio.Helper_Classes;
 using ConfigurationStudio.Messaging;
 using ConfigurationStudio.Model;

@@ -12,7 +12,7 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
-using Utilities;
+using static ConfigurationStudio.Utilities;
 
 namespace ConfigurationStudio.ViewModel
 {

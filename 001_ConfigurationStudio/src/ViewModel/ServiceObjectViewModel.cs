@@ -1,6 +1,4 @@
-using ConfigurationStudio.Interfaces;
 using ConfigurationStudio.Model;
-using ConfigurationStudio.Common;
 using System;
 
 namespace ConfigurationStudio.ViewModel
