@@ -1,6 +1,7 @@
 // Stands in for a gateway device on its USB transport, hardware we cannot have: a device held in
-// memory. Its data interface reads and writes the memory bytes (database and diagnostics areas);
-// its management interface reports the device status and the traffic counters of its ports.
+// memory. Its data interface reads and writes the memory bytes (database and diagnostics areas,
+// where each diagnostics block counts its object's traffic); its management interface reports
+// the device status and the traffic counters of its ports.
 using System;
 using System.Diagnostics;
 using SolbeVo;
@@ -14,10 +15,19 @@ namespace ConfigurationStudio.Stubs
     /// </summary>
     public class StandInDevice : IccOnlineDevice
     {
+        /// <summary>
+        /// The diagnostics area in memory bytes, as the catalog's devices have it: 16-byte blocks
+        /// of transmit, receive and receive-error counters (4 bytes each, in the device's byte
+        /// order), a status byte and a last-error byte.
+        /// </summary>
+        public const int DiagnosticsOffset = 0x1000;
+        public const int DiagnosticsSize   = 0x400;
+
         private readonly byte[]    _memory;
         private readonly uint      _addressUnit;
         private readonly byte      _portCount;
         private readonly Stopwatch _uptime = Stopwatch.StartNew();
+        private long               _countedFrames;
 
         /// <summary>
         /// Builds a reachable device with zeroed memory, firmware revision 4.1.
@@ -52,6 +62,43 @@ namespace ConfigurationStudio.Stubs
         }
 
         /// <summary>
+        /// Counts in every diagnostics block the frames of its object since the last count: one
+        /// sent and one received per 10 ms, one in a hundred received garbled.
+        /// </summary>
+        private void CountObjectTraffic()
+        {
+            long frames = _uptime.ElapsedMilliseconds / 10;
+            uint count  = (uint)(frames - _countedFrames);
+
+            _countedFrames = frames;
+            for (int block = DiagnosticsOffset; block + 16 <= Math.Min(DiagnosticsOffset + DiagnosticsSize, _memory.Length); block += 16)
+            {
+                uint received = AddToCounter(block + 4, count);
+                AddToCounter(block, count);
+                AddToCounter(block + 8, received / 100 - (received - count) / 100);
+            }
+        }
+
+        /// <summary>
+        /// Adds to the 4-byte counter at the memory index and returns its new value.
+        /// </summary>
+        private uint AddToCounter(int index, uint count)
+        {
+            int[] shifts = DeviceEndianness == SytarexDeviceEndianness.BIG_ENDIAN ? new[] { 24, 16, 8, 0 } : new[] { 0, 8, 16, 24 };
+            uint value   = count;
+
+            for (int i = 0; i < 4; i++)
+            {
+                value += (uint)_memory[index + i] << shifts[i];
+            }
+            for (int i = 0; i < 4; i++)
+            {
+                _memory[index + i] = (byte)(value >> shifts[i]);
+            }
+            return value;
+        }
+
+        /// <summary>
         /// Reads and writes the device memory; the offset counts address units, the length bytes.
         /// </summary>
         private class MemoryDataInterface : BaseDataInterface
@@ -77,6 +124,7 @@ namespace ConfigurationStudio.Stubs
                     {
                         return false;
                     }
+                    device.CountObjectTraffic();
                     data = new byte[length];
                     Array.Copy(device._memory, index, data, 0, length);
                     return true;

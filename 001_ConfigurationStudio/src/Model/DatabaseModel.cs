@@ -1784,7 +1784,7 @@ namespace ConfigurationStudio.Model
                 lock(_thisLock)
                 {
                     // Check if this database sync thread is valid, or if we must terminate
-                    if(Thread.CurrentThread.Equals(_databaseReaderThread) && DatabaseSyncEnabled && OnlineDevice != null && OnlineDevice.IsOnline && OnlineDevice.ProductId != 12278u)
+                    if(Thread.CurrentThread.Equals(_databaseReaderThread) && DatabaseSyncEnabled && OnlineDevice != null && OnlineDevice.IsOnline && !OnlineDevice.IsBootloader())
                     {
                         onlineDevice      = OnlineDevice;
                         syncMethod        = DatabaseSyncMethod;

@@ -1,4 +1,6 @@
 using ConfigurationStudio.Messaging;
+using ConfigurationStudio.View;
+using ConfigurationStudio.ViewModel;
 
 using GalaSoft.MvvmLight.Messaging;
 
@@ -9,8 +11,9 @@ using System.Windows;
 namespace ConfigurationStudio.Notification
 {
     /// <summary>
-    /// Shows, owned by one window, the message boxes and file dialogs that view models ask for with
-    /// DialogMessage and FileDialogMessage, and hands the answers to the messages' callbacks. The
+    /// Shows, owned by one window, the message boxes, file dialogs and selection dialogs that view
+    /// models ask for with DialogMessage, FileDialogMessage and
+    /// GenericDialogMessage&lt;SelectionBoxViewModel&gt;, and hands the answers to the messages' callbacks. The
     /// Messenger holds it weakly, so the window keeps it; Messenger.Default.Unregister(receiver)
     /// ends it.
     /// </summary>
@@ -27,11 +30,17 @@ namespace ConfigurationStudio.Notification
 
             Messenger.Default.Register<DialogMessage>(this, token, ReceiveDialogMessage);
             Messenger.Default.Register<FileDialogMessage>(this, token, ReceiveFileDialogMessage);
+            Messenger.Default.Register<GenericDialogMessage<SelectionBoxViewModel>>(this, token, ReceiveSelectionBoxMessage);
         }
 
         private void ReceiveDialogMessage(DialogMessage msg)
         {
             msg.ProcessCallback(MessageBox.Show(_owner, msg.Content, msg.Caption, msg.Button, msg.Icon, msg.DefaultResult));
+        }
+
+        private void ReceiveSelectionBoxMessage(GenericDialogMessage<SelectionBoxViewModel> msg)
+        {
+            msg.ProcessCallback(new SelectionBoxView { Owner = _owner, DataContext = msg.Content }.ShowDialog());
         }
 
         private void ReceiveFileDialogMessage(FileDialogMessage msg)

@@ -2,6 +2,7 @@
 
 using ConfigurationStudio.Model;
 using GalaSoft.MvvmLight;
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -22,6 +23,8 @@ namespace ConfigurationStudio.ViewModel
         private int _currentRadix;
         /// <summary />
         private DatabaseModel.DataTypes _currentDataType;
+        /// <summary />
+        private List<DatabaseValue> _values;
 
         #endregion // Fields
 
@@ -40,12 +43,34 @@ namespace ConfigurationStudio.ViewModel
             set => Set(ref _currentRadix, value);
         }
 
-        /// <summary />
+        /// <summary>
+        /// Setting it shows the database in values of the new type.
+        /// </summary>
         public DatabaseModel.DataTypes CurrentDataType
         {
             get => _currentDataType;
-            set => Set(ref _currentDataType, value);
+            set
+            {
+                if (Set(ref _currentDataType, value))
+                {
+                    Values = CreateValues();
+                }
+            }
         }
+
+        /// <summary>
+        /// The database area as values of CurrentDataType, by address.
+        /// </summary>
+        public List<DatabaseValue> Values
+        {
+            get => _values;
+            private set => Set(ref _values, value);
+        }
+
+        /// <summary>
+        /// Diagnostics of the mapped items in the diagnostics area while the device is online.
+        /// </summary>
+        public ObservableCollection<DiagnosticsObjectViewModel> Diagnostics { get; private set; }
 
         #endregion // Properties
 
@@ -57,7 +82,11 @@ namespace ConfigurationStudio.ViewModel
         {
             Model = database;
             MappedItems = new ObservableCollection<MappedItem>();
+            Diagnostics = new ObservableCollection<DiagnosticsObjectViewModel>();
             _currentDataType = DatabaseModel.DataTypes.UInt16;
+            _values = CreateValues();
+
+            database.DatabaseDataChanged += HandleDatabaseDataChanged;
         }
 
         #endregion // Constructor
@@ -93,6 +122,52 @@ namespace ConfigurationStudio.ViewModel
         {
             CurrentRadix = source.CurrentRadix;
             CurrentDataType = source.CurrentDataType;
+        }
+
+        /// <summary>
+        /// Gives each mapped item in the diagnostics area its diagnostics view model, whose block
+        /// the sync then reads.
+        /// </summary>
+        public void CreateDiagnostics()
+        {
+            foreach (MappedItem item in MappedItems.Where(item => Model.DiagnosticsDatabaseSize > 0 && item.StartAddress >= Model.DiagnosticsDatabaseOffsetAddress))
+            {
+                Diagnostics.Add(new DiagnosticsObjectViewModel(Model, item));
+            }
+        }
+
+        /// <summary />
+        public void DisposeDiagnostics()
+        {
+            foreach (DiagnosticsObjectViewModel diagnostics in Diagnostics)
+            {
+                diagnostics.Dispose();
+            }
+            Diagnostics.Clear();
+        }
+
+        /// <summary>
+        /// The low bits of a data type are its size in bytes.
+        /// </summary>
+        private List<DatabaseValue> CreateValues()
+        {
+            int size = (int)CurrentDataType & 0x0F;
+
+            return Enumerable.Range(0, Model.DatabaseSize / size).Select(index => new DatabaseValue(Model, CurrentDataType, index * size)).ToList();
+        }
+
+        /// <summary>
+        /// Raised on the sync thread too; the values in the changed bytes are refreshed.
+        /// </summary>
+        private void HandleDatabaseDataChanged(DatabaseDataChangedEventArgs e)
+        {
+            List<DatabaseValue> values = Values;
+            int size = (int)CurrentDataType & 0x0F;
+
+            for (int index = e.StartAddress / size; index < Math.Min(values.Count, (e.StartAddress + e.NumBytes + size - 1) / size); index++)
+            {
+                values[index].Refresh();
+            }
         }
 
         #endregion // Methods
@@ -194,6 +269,81 @@ namespace ConfigurationStudio.ViewModel
                 if (e.PropertyName == nameof(SettingViewModel.SettingValue))
                 {
                     Update();
+                }
+            }
+        }
+
+        /// <summary>
+        /// One value of the database area in a data type; an edited value is marked dirty, so the
+        /// sync writes it to the device.
+        /// </summary>
+        public class DatabaseValue : ObservableObject
+        {
+            /// <summary />
+            private readonly DatabaseModel _database;
+            /// <summary />
+            private readonly DatabaseModel.DataTypes _dataType;
+            /// <summary />
+            private object _shownValue;
+
+            /// <summary>
+            /// Byte address in the database area.
+            /// </summary>
+            public int Address { get; private set; }
+
+            /// <summary>
+            /// Typed as the data type, as the radix converter reads and writes it.
+            /// </summary>
+            public object Value
+            {
+                get
+                {
+                    switch (_dataType)
+                    {
+                        case DatabaseModel.DataTypes.Int8: return _database.GetInt8(Address);
+                        case DatabaseModel.DataTypes.UInt16: return _database.GetUInt16(Address / 2);
+                        case DatabaseModel.DataTypes.Int16: return _database.GetInt16(Address / 2);
+                        case DatabaseModel.DataTypes.UInt32: return _database.GetUInt32(Address / 4);
+                        case DatabaseModel.DataTypes.Int32: return _database.GetInt32(Address / 4);
+                        case DatabaseModel.DataTypes.Float: return _database.GetFloat(Address / 4);
+                        default: return _database.GetUInt8(Address);
+                    }
+                }
+                set
+                {
+                    switch (_dataType)
+                    {
+                        case DatabaseModel.DataTypes.Int8: _database.SetInt8(Address, (sbyte)value); break;
+                        case DatabaseModel.DataTypes.UInt16: _database.SetUInt16(Address / 2, (ushort)value); break;
+                        case DatabaseModel.DataTypes.Int16: _database.SetInt16(Address / 2, (short)value); break;
+                        case DatabaseModel.DataTypes.UInt32: _database.SetUInt32(Address / 4, (uint)value); break;
+                        case DatabaseModel.DataTypes.Int32: _database.SetInt32(Address / 4, (int)value); break;
+                        case DatabaseModel.DataTypes.Float: _database.SetFloat(Address / 4, (float)value); break;
+                        default: _database.SetUInt8(Address, (byte)value); break;
+                    }
+                }
+            }
+
+            /// <summary />
+            public DatabaseValue(DatabaseModel database, DatabaseModel.DataTypes dataType, int address)
+            {
+                _database = database;
+                _dataType = dataType;
+                Address = address;
+            }
+
+            /// <summary>
+            /// Raises the change of Value only when it differs from the value last raised, so the
+            /// read-backs of the sync do not overwrite an edit in progress.
+            /// </summary>
+            public void Refresh()
+            {
+                object value = Value;
+
+                if (!value.Equals(_shownValue))
+                {
+                    _shownValue = value;
+                    RaisePropertyChanged(nameof(Value));
                 }
             }
         }

@@ -103,10 +103,10 @@ namespace ConfigurationStudio.ViewModel
 				{
 					data = this._database.GetBytes(this.Address, 4);
 					
-					// Bytes are reversed when the host and device byte order are the same, and
+					// Bytes are reversed when the host and device byte order differ, and
 					// used as read otherwise. With no online device they are always used as read.
-					if (((BitConverter.IsLittleEndian == true) && (this._database.OnlineDevice != null) && (this._database.OnlineDevice.DeviceEndianness == SolbeVo.Device_Discovery.SytarexDeviceEndianness.LITTLE_ENDIAN))
-					 || ((BitConverter.IsLittleEndian == false) && (this._database.OnlineDevice != null) && (this._database.OnlineDevice.DeviceEndianness == SolbeVo.Device_Discovery.SytarexDeviceEndianness.BIG_ENDIAN)))
+					if (((BitConverter.IsLittleEndian == true) && (this._database.OnlineDevice != null) && (this._database.OnlineDevice.DeviceEndianness == SolbeVo.Device_Discovery.SytarexDeviceEndianness.BIG_ENDIAN))
+					 || ((BitConverter.IsLittleEndian == false) && (this._database.OnlineDevice != null) && (this._database.OnlineDevice.DeviceEndianness == SolbeVo.Device_Discovery.SytarexDeviceEndianness.LITTLE_ENDIAN)))
 					{
 						ret = BitConverter.ToUInt32(data.Reverse().ToArray(), 0);
 					}
@@ -133,8 +133,8 @@ namespace ConfigurationStudio.ViewModel
 				{
 					data = this._database.GetBytes((this.Address + 4), 4);
 					
-					if (((BitConverter.IsLittleEndian == true) && (this._database.OnlineDevice != null) && (this._database.OnlineDevice.DeviceEndianness == SolbeVo.Device_Discovery.SytarexDeviceEndianness.LITTLE_ENDIAN))
-					 || ((BitConverter.IsLittleEndian == false) && (this._database.OnlineDevice != null) && (this._database.OnlineDevice.DeviceEndianness == SolbeVo.Device_Discovery.SytarexDeviceEndianness.BIG_ENDIAN)))
+					if (((BitConverter.IsLittleEndian == true) && (this._database.OnlineDevice != null) && (this._database.OnlineDevice.DeviceEndianness == SolbeVo.Device_Discovery.SytarexDeviceEndianness.BIG_ENDIAN))
+					 || ((BitConverter.IsLittleEndian == false) && (this._database.OnlineDevice != null) && (this._database.OnlineDevice.DeviceEndianness == SolbeVo.Device_Discovery.SytarexDeviceEndianness.LITTLE_ENDIAN)))
 					{
 						ret = BitConverter.ToUInt32(data.Reverse().ToArray(), 0);
 					}
@@ -161,8 +161,8 @@ namespace ConfigurationStudio.ViewModel
 				{
 					data = this._database.GetBytes((this.Address + 8), 4);
 					
-					if (((BitConverter.IsLittleEndian == true) && (this._database.OnlineDevice != null) && (this._database.OnlineDevice.DeviceEndianness == SolbeVo.Device_Discovery.SytarexDeviceEndianness.LITTLE_ENDIAN))
-					 || ((BitConverter.IsLittleEndian == false) && (this._database.OnlineDevice != null) && (this._database.OnlineDevice.DeviceEndianness == SolbeVo.Device_Discovery.SytarexDeviceEndianness.BIG_ENDIAN)))
+					if (((BitConverter.IsLittleEndian == true) && (this._database.OnlineDevice != null) && (this._database.OnlineDevice.DeviceEndianness == SolbeVo.Device_Discovery.SytarexDeviceEndianness.BIG_ENDIAN))
+					 || ((BitConverter.IsLittleEndian == false) && (this._database.OnlineDevice != null) && (this._database.OnlineDevice.DeviceEndianness == SolbeVo.Device_Discovery.SytarexDeviceEndianness.LITTLE_ENDIAN)))
 					{
 						ret = BitConverter.ToUInt32(data.Reverse().ToArray(), 0);
 					}
@@ -244,6 +244,7 @@ namespace ConfigurationStudio.ViewModel
 			// The registered address is kept so it can be removed after the item moves, because by
 			// then Address already returns the new value.
 			this._lastAddress = this.Address;
+			if (this._database != null) this._database.AddDiagnosticsAddress(this.Address);
 			
 			this.ResetCounters = new RelayCommand(ExecuteResetCounters);
 			
@@ -269,6 +270,7 @@ namespace ConfigurationStudio.ViewModel
 		{
 			if (this._mappedItem != null) this._mappedItem.PropertyChanged -= MappedItemPropertyChanged;
 			if (this._database != null) this._database.DatabaseDataChanged -= HandleDatabaseDataChanged;
+			if (this._database != null) this._database.RemoveDiagnosticsAddress(this._lastAddress);
 			
 			// After an explicit Dispose the finalizer is skipped, so handlers are not removed
 			// twice.

@@ -18,6 +18,7 @@ namespace ConfigurationStudio.ViewModel
     {
         private string _statusText;
         private bool _isBusy;
+        private ProjectTreeItemViewModel _selectedItem;
 
         public string StatusText
         {
@@ -61,6 +62,15 @@ namespace ConfigurationStudio.ViewModel
         public List<string> CommandLineOptions { get; private set; }
 
         public string ProjectFilePath { get; private set; }
+
+        /// <summary>
+        /// The item selected in the project tree; the Device menu acts on its device.
+        /// </summary>
+        public ProjectTreeItemViewModel SelectedItem
+        {
+            get { return _selectedItem; }
+            set { Set(ref _selectedItem, value); }
+        }
 
         public ICommand Exit { get; private set; }
 

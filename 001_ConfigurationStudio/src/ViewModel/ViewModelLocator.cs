@@ -1,3 +1,6 @@
+using ConfigurationStudio.Common.Handlers.OnlineDevice;
+using ConfigurationStudio.Stubs;
+
 namespace ConfigurationStudio.ViewModel
 {
     /// <summary>
@@ -7,9 +10,15 @@ namespace ConfigurationStudio.ViewModel
     {
         public MainViewModel Main { get; private set; }
 
+        /// <summary>
+        /// The attached devices and the online ones; discovery runs from here to Cleanup.
+        /// </summary>
+        public OnlineDeviceHandler OnlineDevices { get; private set; }
+
         public ViewModelLocator()
         {
             Main = new MainViewModel();
+            OnlineDevices = new OnlineDeviceHandler(StandInDeviceDiscoverer.FromAppSettings());
         }
 
         /// <summary>
@@ -18,6 +27,7 @@ namespace ConfigurationStudio.ViewModel
         public void Cleanup()
         {
             Main.Cleanup();
+            OnlineDevices.Cleanup();
         }
     }
 }
