@@ -14,6 +14,12 @@ namespace ConfigurationStudio.Model
         public DeviceModel(DeviceModel device)
             : base(device)
         {
+            Database = device.Database;
         }
+
+        /// <summary>
+        /// Layout of the device's database; each device view model makes its own copy of it.
+        /// </summary>
+        public DatabaseModel Database { get; set; }
     }
 }

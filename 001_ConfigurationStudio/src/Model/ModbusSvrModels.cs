@@ -61,13 +61,14 @@ namespace ConfigurationStudio.Model
         }
 
         /// <summary>
-        /// This group overload does not set CompatibilityType or HierarchyMatchScope, unlike the
-        /// one that takes isConsumable, so it keeps whatever the base constructor sets. It passes
-        /// isConsumable as false.
+        /// This group overload passes isConsumable as false.
         /// </summary>
         public ProtocolObjectModel(NodeModel parentNode, uint id, string name, string imageUri, string groupName, string groupImageUri)
             :base(parentNode, id, true, name, imageUri, groupName, groupImageUri, true, false, true, true)
-        { }
+        {
+            CompatibilityType = CompatiblityTypes.PROTOCOL_OBJECT;
+            HierarchyMatchScope = (uint)CompatibilityScopes.PROTOCOL;
+        }
 
         public ProtocolObjectModel(NodeModel parentNode, uint id, string name, string imageUri, string groupName, string groupImageUri, bool isConsumable)
             : base(parentNode, id, true, name, imageUri, groupName, groupImageUri, true, isConsumable, true, true)

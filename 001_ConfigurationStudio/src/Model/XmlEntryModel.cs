@@ -979,7 +979,7 @@ namespace ConfigurationStudio.Model
                 }
             }
 
-            if (HasContents)
+            if (HasContents && (!IsConditionalEntry || EntryCondition == XmlEntryWriteConditions.AllSettingsEnabled && AllSettingsEnabled || EntryCondition == XmlEntryWriteConditions.AnySettingEnabled && AnySettingEnabled))
             {
                 foreach (XmlEntryModel content in Contents)
                 {
