@@ -22,10 +22,5 @@ namespace ConfigurationStudio.Model
         {
             Database = device.Database;
         }
-
-        /// <summary>
-        /// Layout of the device's database; each device view model makes its own copy of it.
-        /// </summary>
-        public DatabaseModel Database { get; set; }
     }
 }

@@ -16,7 +16,7 @@ namespace ConfigurationStudio.Model
     /// </summary>
     public enum eSMASData : uint
     {
-        eSMASD_Read_Data = 1,
-        eSMASD_Write_Data = 2,
+        eSMASD_Read_Data = 12,
+        eSMASD_Write_Data = 15,
     }
 }
