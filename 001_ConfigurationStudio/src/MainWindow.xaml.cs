@@ -1,10 +1,12 @@
 using ConfigurationStudio.Notification;
+using ConfigurationStudio.View;
 using ConfigurationStudio.ViewModel;
 
 using GalaSoft.MvvmLight.Messaging;
 
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 
 namespace ConfigurationStudio
@@ -48,6 +50,17 @@ namespace ConfigurationStudio
         private void OnClosed(object sender, EventArgs e)
         {
             ((ViewModelLocator)FindResource("Locator")).Cleanup();
+        }
+
+        /// <summary>
+        /// Tools > Serial Capture: the one capture window, owned by this window.
+        /// </summary>
+        private void OnSerialCaptureClick(object sender, RoutedEventArgs e)
+        {
+            Window window = OwnedWindows.OfType<SerialCaptureWindow>().FirstOrDefault() ?? new SerialCaptureWindow() { Owner = this };
+
+            window.Show();
+            window.Activate();
         }
 
         /// <summary>

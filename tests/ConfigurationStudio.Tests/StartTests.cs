@@ -21,7 +21,7 @@ namespace ConfigurationStudio.Tests
         [Fact]
         public void StartArgumentsReachTheMainViewModelAndLaterLaunchesReplaceOnlyTheirPart()
         {
-            var main = new ViewModelLocator().Main;
+            var main = new MainViewModel();
             object[] start = Parse("-Debug", "", "a.prj", "b.prj");
             main.ApplyArguments((string)start[1], (List<string>)start[2]);
             Assert.Equal("a.prj", main.ProjectFilePath);

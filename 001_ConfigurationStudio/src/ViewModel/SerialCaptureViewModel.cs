@@ -203,6 +203,11 @@ namespace ConfigurationStudio.ViewModel
             private set
             {
                 _packetCount = value;
+
+                RaisePropertyChanged("PacketCount");
+                RaisePropertyChanged("TxPercentage");
+                RaisePropertyChanged("RxPercentage");
+                RaisePropertyChanged("ErrPercentage");
             }
         }
 
@@ -216,6 +221,9 @@ namespace ConfigurationStudio.ViewModel
             private set
             {
                 _txCount = value;
+
+                RaisePropertyChanged("TxCount");
+                RaisePropertyChanged("TxPercentage");
             }
         }
 
@@ -229,6 +237,9 @@ namespace ConfigurationStudio.ViewModel
             private set
             {
                 _rxCount = value;
+
+                RaisePropertyChanged("RxCount");
+                RaisePropertyChanged("RxPercentage");
             }
         }
 
@@ -242,6 +253,9 @@ namespace ConfigurationStudio.ViewModel
             private set
             {
                 _errCount = value;
+
+                RaisePropertyChanged("ErrCount");
+                RaisePropertyChanged("ErrPercentage");
             }
         }
 
@@ -491,7 +505,7 @@ namespace ConfigurationStudio.ViewModel
                                     // The current list is handed to the dispatcher, and a new list
                                     // replaces it while the lock is held. The capture thread never
                                     // adds to a list the UI is reading.
-                                    App.Current.Dispatcher.BeginInvoke(invokeLinesAction = (List<MemoryStream> paragraphLines) =>
+                                    Application.Current.Dispatcher.BeginInvoke(invokeLinesAction = (List<MemoryStream> paragraphLines) =>
                                     {
                                         if (paragraphLines != null)
                                         {
@@ -693,6 +707,7 @@ namespace ConfigurationStudio.ViewModel
 
         private void ExecutePauseDisplay()
         {
+            IsDisplayPaused = !IsDisplayPaused;
         }
 
         private void ExecuteRefreshAvailableComPorts()
@@ -1297,6 +1312,10 @@ namespace ConfigurationStudio.ViewModel
 
                 recordHeader.ts_sec += _secTimestampOffset;
                 recordHeader.ts_usec += _usTimestampOffset;
+
+                // The microseconds carry into the seconds, as the offsets do above.
+                recordHeader.ts_sec += recordHeader.ts_usec / 1000000;
+                recordHeader.ts_usec %= 1000000;
 
                 // Parse the data bytes from the line
                 string dataBytesString = line.Substring(line.IndexOf(": ") + 2);

@@ -7,9 +7,15 @@ namespace ConfigurationStudio.ViewModel
     {
         public MainViewModel Main { get; private set; }
 
+        /// <summary>
+        /// The one capture view model: it registers for the device notifications when made.
+        /// </summary>
+        public SerialCaptureViewModel SerialCapture { get; private set; }
+
         public ViewModelLocator()
         {
             Main = new MainViewModel();
+            SerialCapture = new SerialCaptureViewModel();
         }
 
         /// <summary>
@@ -18,6 +24,7 @@ namespace ConfigurationStudio.ViewModel
         public void Cleanup()
         {
             Main.Cleanup();
+            SerialCapture.Cleanup();
         }
     }
 }
