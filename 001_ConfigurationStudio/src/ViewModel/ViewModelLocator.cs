@@ -11,6 +11,11 @@ namespace ConfigurationStudio.ViewModel
         public MainViewModel Main { get; private set; }
 
         /// <summary>
+        /// The one capture view model: it registers for the device notifications when made.
+        /// </summary>
+        public SerialCaptureViewModel SerialCapture { get; private set; }
+
+        /// <summary>
         /// The attached devices and the online ones; discovery runs from here to Cleanup.
         /// </summary>
         public OnlineDeviceHandler OnlineDevices { get; private set; }
@@ -18,6 +23,7 @@ namespace ConfigurationStudio.ViewModel
         public ViewModelLocator()
         {
             Main = new MainViewModel();
+            SerialCapture = new SerialCaptureViewModel();
             OnlineDevices = new OnlineDeviceHandler(StandInDeviceDiscoverer.FromAppSettings());
         }
 
@@ -28,6 +34,7 @@ namespace ConfigurationStudio.ViewModel
         {
             Main.Cleanup();
             OnlineDevices.Cleanup();
+            SerialCapture.Cleanup();
         }
     }
 }
