@@ -1,8 +1,11 @@
 // Stands in for the discovery of gateway devices on USB, hardware we cannot have: attaches one
 // StandInDevice per product id listed in the App.config setting "StandInDeviceProductIds".
+// A device of the catalog counts its data addresses in its database's access unit; any other,
+// such as a drive, in 16-bit words, as the drive parameter list reads them.
 using System.Collections.Generic;
 using System.Configuration;
 using System.Linq;
+using ConfigurationStudio.Model;
 using SolbeVo.Device_Discovery;
 
 namespace ConfigurationStudio.Stubs
@@ -49,10 +52,14 @@ namespace ConfigurationStudio.Stubs
             {
                 return;
             }
+            List<DeviceModel> catalog = DeviceCatalog.CreateProject().Children.OfType<DeviceModel>().ToList();
+
             foreach (uint productId in _productIds)
             {
+                DatabaseModel database = catalog.FirstOrDefault(model => model.Id == productId)?.Database;
                 // Addresses like USB port paths: "1.1", "1.2", ...
-                StandInDevice device = new StandInDevice(productId, "1." + (_devices.Count + 1));
+                StandInDevice device = new StandInDevice(productId, "1." + (_devices.Count + 1),
+                    addressUnit: 1u << (int)(database?.DatabaseAccessType ?? DatabaseModel.DatabaseAccessTypes.WORD_ADDRESSABLE));
                 _devices.Add(device);
                 DeviceAttached?.Invoke(this, new CustomDeviceDiscoveryEventArgs(device));
             }

@@ -14,6 +14,7 @@ using SolbeVo.Device_Discovery;
 using Xunit;
 using static ConfigurationStudio.Model.DatabaseModel;
 using static ConfigurationStudio.Model.DatabaseModel.DatabaseMapping;
+using static ConfigurationStudio.ViewModel.ParameterListViewModel;
 
 namespace ConfigurationStudio.Tests
 {
@@ -171,7 +172,7 @@ namespace ConfigurationStudio.Tests
 
             Assert.Equal(0x12345678u, database.GetUInt32(0));
             Assert.Equal(0x1234, database.GetUInt16(endianness == SytarexDeviceEndianness.BIG_ENDIAN ? 0 : 1));
-            Assert.Equal(0x12345678u, new DiagnosticsObjectViewModel(database, Map(new DatabaseViewModel(database), 0, DataTypes.Diagnostics)).TxCounter);
+            Assert.Equal(0x12345678u, new DiagnosticsObjectViewModel(database, Map(new DatabaseViewModel(database), 16, DataTypes.Diagnostics)).TxCounter);
 
             database.SetUInt32(1, 0x12345678u);
             Assert.Equal(deviceBytes, database.GetBytes(4, 4));
@@ -183,7 +184,7 @@ namespace ConfigurationStudio.Tests
             var handler = new OnlineDeviceHandler(new StandInDeviceDiscoverer("1025"));
             DeviceViewModel device = CreateDevice();
             device.Database.RegisterMappedItem(Map(device.Database, 0, DataTypes.UInt16));
-            device.Database.RegisterMappedItem(Map(device.Database, 32, DataTypes.Diagnostics));
+            device.Database.RegisterMappedItem(Map(device.Database, StandInDevice.DiagnosticsOffset + 32, DataTypes.Diagnostics));
             handler.GoOnline.Execute(device);
             DiagnosticsObjectViewModel diagnostics = Assert.Single(device.Database.Diagnostics);
             Func<uint> counted = () => BitConverter.ToUInt32(Read(device.OnlineDevice, StandInDevice.DiagnosticsOffset + 32, 4), 0);
@@ -224,6 +225,23 @@ namespace ConfigurationStudio.Tests
             statistics.SelectedPort = 0;
             Thread.Sleep(300);
             Assert.False(statistics.CountersValid);
+        }
+
+        [Fact]
+        public void DriveParametersAreWholeWordsOfTheStandInDrive()
+        {
+            var discoverer = new StandInDeviceDiscoverer("8451");
+            IccOnlineDevice drive = null;
+            discoverer.DeviceAttached += (sender, e) => drive = (IccOnlineDevice)e.Device;
+            discoverer.StartDiscovery();
+            var handler = new ParameterListHandler();
+            ParameterListViewModel restore = handler.CreateViewModel(drive.ProductId, ParameterOperations.RESTORE);
+            List<ValueDriveParameter> writable = restore.ParameterList.OfType<ValueDriveParameter>().Where(p => p.AccessPermissions.HasFlag(DriveParameterBase.AccessPermissionTypes.WRITE)).ToList();
+            writable.ForEach(p => p.Value = p.ComNum * 0x0101);
+
+            Assert.True(handler.Restore(drive, restore));
+            Assert.True(handler.Backup(drive, handler.CreateViewModel(drive.ProductId, ParameterOperations.BACKUP)));
+            Assert.All(writable, p => Assert.Equal(p.ComNum * 0x0101, handler.Values[p.ParamNumString]));
         }
     }
 }

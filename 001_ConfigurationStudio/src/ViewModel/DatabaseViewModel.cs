@@ -205,8 +205,8 @@ namespace ConfigurationStudio.ViewModel
 
             /// <summary>
             /// Byte address of the item's data: the mapped database address less the database's
-            /// address offset, times its address divisor; diagnostics data lies in the diagnostics
-            /// area.
+            /// address offset, times its address divisor. Diagnostics are mapped at their address in
+            /// the diagnostics area, which lies above the database area.
             /// </summary>
             public int StartAddress
             {
@@ -240,15 +240,8 @@ namespace ConfigurationStudio.ViewModel
             private void Update()
             {
                 DatabaseModel database = Database.Model;
-                int address = (GetMappingValue(DatabaseModel.DatabaseMapping.DatabaseMappingTypes.DatabaseAddress) - database.DatabaseAddressOffset) * database.DatabaseAddressDivisor;
-
-                if (GetMappingValue(DatabaseModel.DatabaseMapping.DatabaseMappingTypes.DataType) == (int)DatabaseModel.DataTypes.Diagnostics)
-                {
-                    address += database.DiagnosticsDatabaseOffsetAddress;
-                }
-
                 Index = GetMappingValue(DatabaseModel.DatabaseMapping.DatabaseMappingTypes.Index);
-                StartAddress = address;
+                StartAddress = (GetMappingValue(DatabaseModel.DatabaseMapping.DatabaseMappingTypes.DatabaseAddress) - database.DatabaseAddressOffset) * database.DatabaseAddressDivisor;
             }
 
             /// <summary />
