@@ -221,7 +221,6 @@ namespace ConfigurationStudio.Tests
             Assert.False(statistics.CountersValid);
 
             statistics.Dispose();
-            Thread.Sleep(150);
             statistics.SelectedPort = 0;
             Thread.Sleep(300);
             Assert.False(statistics.CountersValid);
