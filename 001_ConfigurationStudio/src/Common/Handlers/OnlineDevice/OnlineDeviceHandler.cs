@@ -64,7 +64,7 @@ namespace ConfigurationStudio.Common.Handlers.OnlineDevice
             ShowDiagnostics = new RelayCommand<ProjectTreeItemViewModel>(item => ShowView(new DiagnosticsView(), item.DatabaseReference), item => IsOnline(item) && item.DatabaseReference != null, true);
             ShowPortStatistics = new RelayCommand<ProjectTreeItemViewModel>(ExecuteShowPortStatistics, item => IsOnline(item) && item.DeviceReference.Children.OfType<PortViewModel>().Any());
             OpenParameterList = Enum.GetValues(typeof(ParameterOperations)).Cast<ParameterOperations>().ToDictionary(operation => operation,
-                operation => (ICommand)new RelayCommand<ProjectTreeItemViewModel>(item => _parameterListHandler.Open(item.DeviceReference.OnlineDevice, operation), IsOnline, true));
+                operation => (ICommand)new RelayCommand<ProjectTreeItemViewModel>(item => ExecuteOpenParameterList(item, operation), item => IsOnline(item) || _attachedDevices.Count > 0, true));
 
             _discoverer = discoverer;
             _discoverer.DeviceAttached += (sender, e) => _attachedDevices.Add((IccOnlineDevice)e.Device);
@@ -109,25 +109,41 @@ namespace ConfigurationStudio.Common.Handlers.OnlineDevice
             return _attachedDevices.Where(attached => !attached.IsOnline && (attached.ProductId == device.Id || attached.IsBootloader())).ToList();
         }
 
-        /// <summary>
-        /// With several fitting devices the user picks one.
-        /// </summary>
         private void ExecuteGoOnline(ProjectTreeItemViewModel item)
         {
             DeviceViewModel device = item.DeviceReference;
             List<IccOnlineDevice> devices = FindFittingDevices(device);
 
+            PickDevice(devices, "Go Online", "Attached device for " + device.Name + ":", onlineDevice => Connect(device, onlineDevice));
+        }
+
+        /// <summary>
+        /// The parameter list of the selected item's online device or, without one, of an
+        /// attached device (a drive need not be a project device).
+        /// </summary>
+        private void ExecuteOpenParameterList(ProjectTreeItemViewModel item, ParameterOperations operation)
+        {
+            List<IccOnlineDevice> devices = IsOnline(item) ? new List<IccOnlineDevice> { item.DeviceReference.OnlineDevice } : _attachedDevices.ToList();
+
+            PickDevice(devices, "Parameter List", "Attached device:", onlineDevice => _parameterListHandler.Open(onlineDevice, operation));
+        }
+
+        /// <summary>
+        /// With several devices the user picks one.
+        /// </summary>
+        private static void PickDevice(List<IccOnlineDevice> devices, string title, string prompt, Action<IccOnlineDevice> action)
+        {
             if (devices.Count == 1)
             {
-                Connect(device, devices[0]);
+                action(devices[0]);
             }
             else
             {
-                Messenger.Default.Send(new GenericDialogMessage<SelectionBoxViewModel>(new SelectionBoxViewModel("Go Online", "Attached device for " + device.Name + ":", devices, "Address", null, devices[0]), (result, selection) =>
+                Messenger.Default.Send(new GenericDialogMessage<SelectionBoxViewModel>(new SelectionBoxViewModel(title, prompt, devices, "Address", null, devices[0]), (result, selection) =>
                 {
                     if (result == true && selection.SelectedValue is IccOnlineDevice onlineDevice)
                     {
-                        Connect(device, onlineDevice);
+                        action(onlineDevice);
                     }
                 }));
             }
