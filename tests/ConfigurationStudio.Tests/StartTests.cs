@@ -23,14 +23,15 @@ namespace ConfigurationStudio.Tests
         {
             var main = new MainViewModel();
             object[] start = Parse("-Debug", "", "a.prj", "b.prj");
-            main.ApplyArguments((string)start[1], (List<string>)start[2]);
-            Assert.Equal("a.prj", main.ProjectFilePath);
+            // The path goes to OpenProject, which opens the file (a missing one is reported by a
+            // message box): not under Mono.
+            Assert.Equal("a.prj", start[1]);
+            main.ApplyArguments(null, (List<string>)start[2]);
             Assert.Equal(new[] { "-debug" }, main.CommandLineOptions);
 
-            // "Command Line Options" alone must not open the stored project again, nor "Load Project" drop the options.
+            // "Command Line Options" alone must not open a project.
             main.ApplyArguments(null, (List<string>)Parse("-X")[2]);
-            main.ApplyArguments((string)Parse("c.prj")[1], null);
-            Assert.Equal("c.prj", main.ProjectFilePath);
+            Assert.Null(main.Project);
             Assert.Equal(new[] { "-x" }, main.CommandLineOptions);
         }
 

@@ -172,8 +172,9 @@ namespace ConfigurationStudio.Model
                     }
                 }
                 
-                // On a tag mismatch nothing loads, yet the method still returns true.
-                if ( rootEntry.Tag == offlineConfigEntry.Tag )
+                // On a tag mismatch nothing loads and the method returns false.
+                readOk = rootEntry.Tag == offlineConfigEntry.Tag;
+                if ( readOk )
                 {
                     LoadConfigurationNode(rootEntry.Contents);
                 }

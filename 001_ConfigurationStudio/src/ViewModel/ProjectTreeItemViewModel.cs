@@ -1561,6 +1561,51 @@ namespace ConfigurationStudio.ViewModel
             return child;
         }
         #endregion // FindAndPopulateChild Method
+        #region PopulateWithParsedChildren Method
+
+        /// <summary />
+        /// <param name="parsedItem"></param>
+        /// <returns></returns>
+        public bool PopulateWithParsedChildren(ProjectTreeItemModel parsedItem)
+        {
+            // Rebuilds the children of a loaded item from the model's ParsedChildren the way
+            // FindAndPopulateChild rebuilds a pasted item: each parsed child takes a copy of the
+            // compatible module (a hierarchy match first), or else the existing child of its type
+            // and Id, then the parsed setting values and, below it, its own parsed children.
+            // Returns false when a parsed child has no match.
+            List<ProjectTreeItemViewModel> availableItems;
+            ProjectTreeItemViewModel child;
+
+            _tempChildren = new ObservableCollection<ProjectTreeItemViewModel>(Children);
+
+            foreach (ProjectTreeItemModel parsedChild in parsedItem.ParsedChildren)
+            {
+                availableItems = AvailableModules.Where(match => match._itemModel.IsCompatible(parsedChild)).ToList();
+                child = availableItems.Count > 1 ? availableItems.FirstOrDefault(match => match._itemModel.IsHierarchyMatch(parsedChild)) : null;
+                child = (child ?? availableItems.FirstOrDefault())?.Clone(null) ?? _tempChildren.FirstOrDefault(match => match._itemModel.GetType() == parsedChild.GetType() && match.Id == parsedChild.Id);
+
+                if (child == null || !child.PopulateWithParsedChildren(parsedChild))
+                {
+                    return false;
+                }
+
+                child.CopySettings(CreateViewModelFromModel(parsedChild));
+
+                if (!_tempChildren.Contains(child))
+                {
+                    PerformAddToChildren(child, true, false);
+                }
+            }
+
+            Children = _tempChildren;
+            _tempChildren = null;
+
+            Validate();
+            ReportErrors();
+
+            return true;
+        }
+        #endregion // PopulateWithParsedChildren Method
         #region BuildTempXmlTree Method
 
         /// <summary />
