@@ -44,11 +44,11 @@ namespace ConfigurationStudio.Tests
         private ProtocolViewModel CreateTree(params string[] objects)
         {
             StripSettings(_device);
-            PortModel port = (PortModel)_device.ImplicitChildren[1];
+            PortModel ethernet = (PortModel)_device.ImplicitChildren[1];
             _device.ImplicitChildren.Clear();
 
-            DeviceViewModel device = new DeviceViewModel(_device);
-            ProtocolViewModel protocol = (ProtocolViewModel)Attach(Attach(device, new PortViewModel(port)), new PortViewModel(port).AvailableModules[0].Clone(null));
+            PortViewModel port = Attach(new DeviceViewModel(_device), new PortViewModel(ethernet));
+            ProtocolViewModel protocol = (ProtocolViewModel)Attach(port, port.AvailableModules[0].Clone(null));
             ProjectTreeItemViewModel node = Attach(protocol, protocol.AvailableModules[0].Clone(null));
             ProjectTreeItemViewModel read = Attach(node, node.AvailableModules[0].Clone(null));
             foreach (string name in objects)
@@ -143,8 +143,10 @@ namespace ConfigurationStudio.Tests
             Assert.False(main.CanDrop(analog, node));
 
             // Dropped after itself it stays; before its sibling it moves, and so do the rows of
-            // the object details above it. The move marks the project changed.
+            // the object details above it. The move marks the project changed, as no change of
+            // another project's items does.
             main.Drop(analog, binary, false);
+            Messenger.Default.Send(new NotificationMessage(new ProjectViewModel(new ProjectModel("Other")), "Unsaved Change"));
             Assert.False(main.HasUnsavedChanges);
             main.Drop(analog, binary, true);
             Assert.Equal(new[] { analog, binary }, read.Children);

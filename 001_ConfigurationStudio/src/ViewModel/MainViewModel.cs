@@ -140,8 +140,8 @@ namespace ConfigurationStudio.ViewModel
         public ProjectTreeItemViewModel CopiedItem { get; private set; }
 
         /// <summary>
-        /// Set by every "Unsaved Change" an item sends, cleared when the project is made, opened or
-        /// saved; the title is marked while it is set.
+        /// Set by an "Unsaved Change" of the project's items, cleared when the project is made,
+        /// opened or saved; the title is marked while it is set.
         /// </summary>
         public bool HasUnsavedChanges
         {
@@ -274,9 +274,13 @@ namespace ConfigurationStudio.ViewModel
             StatusText = msg.IsBusy ? msg.StatusText : string.Empty;
         }
 
+        /// <summary>
+        /// Only the open project's items count: an opened file's tree sends changes while it is
+        /// built.
+        /// </summary>
         private void ReceiveNotificationMessage(NotificationMessage msg)
         {
-            if (msg.Notification == "Unsaved Change")
+            if (msg.Notification == "Unsaved Change" && msg.Sender is ProjectTreeItemViewModel item && item.GetParentItem<ProjectViewModel>() == Project)
                 HasUnsavedChanges = true;
         }
 
