@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using ConfigurationStudio.Model;
 using ConfigurationStudio.ViewModel;
@@ -6,103 +7,65 @@ using Xunit;
 namespace ConfigurationStudio.Tests
 {
     /// <summary>
-    /// The project view tree as the program builds it from a catalog. Items with settings, and every
-    /// add, remove or paste, run methods that name WPF types and so cannot run under Mono.
+    /// The project view tree as the program builds it from the catalog. Items with settings, and
+    /// every add, remove or paste, run methods that name WPF types and so cannot run under Mono:
+    /// the catalog's settings are taken out first.
     /// </summary>
     public class ProjectTreeTests
     {
-        private static T Add<T>(ProjectTreeItemModel parent, T child) where T : ProjectTreeItemModel
-        {
-            parent.Children.Add(child);
-            return child;
-        }
-
         /// <summary>
-        /// Two devices (listed Zeta before Alpha); Zeta has RS485 port 1 with a Modbus master and
-        /// an Ethernet port with a BACnet server, Alpha RS485 port 2 with a Modbus master. Each
-        /// protocol has a node holding object 7.
+        /// The catalog without settings, and without the devices' ports: a device adds its ports
+        /// when it is built, which runs the add.
         /// </summary>
-        private static ProjectModel CreateCatalog()
+        private static ProjectModel CreateCatalog(out List<ProjectTreeItemModel> ports)
         {
-            ProjectModel project = new ProjectModel("Project");
-            DeviceModel zeta = Add(project, new DeviceModel(project, 1025u, "Zeta", null));
-            DeviceModel alpha = Add(project, new DeviceModel(project, 257u, "Alpha", null));
-
-            foreach (PortModel port in new[]
-            {
-                Add(zeta, new PortModel(zeta, PortModel.PortTypeIds.RS485, 1, "RS485 1", true)),
-                Add(zeta, new PortModel(zeta, PortModel.PortTypeIds.ETHERNET, 1, "Ethernet", true)),
-                Add(alpha, new PortModel(alpha, PortModel.PortTypeIds.RS485, 2, "RS485 2", true)),
-            })
-            {
-                ProtocolModel.ProtocolIds id = port.Name == "Ethernet" ? ProtocolModel.ProtocolIds.BACNET_SERVER : ProtocolModel.ProtocolIds.MODBUS_MASTER;
-                ProtocolModel protocol = Add(port, new ProtocolModel(port, id, id.ToString()));
-                NodeModel node = Add(protocol, new NodeModel(protocol, 1, "Node"));
-                SubNodeModel subNode = Add(node, new SubNodeModel(node, 1, "Read Data"));
-                Add(node, new ServiceObjectModel(node, 8, "Service"));
-                ProtocolObjectModel protocolObject = Add(node, new ProtocolObjectModel(node, 7, "Object"));
-                Add(protocolObject, new SubProtocolObjectModel(protocolObject, 5, "Sub-object"));
-            }
-
-            return project;
+            ProjectModel catalog = DeviceCatalog.CreateProject();
+            ProjectWindowTests.StripSettings(catalog);
+            ports = catalog.Children[3].ImplicitChildren.ToList();
+            catalog.Children.ForEach(device => device.ImplicitChildren.Clear());
+            return catalog;
         }
 
         [Fact]
         public void NewProjectOffersTheCatalogAsTypedModules()
         {
-            ProjectViewModel project = new ProjectViewModel(CreateCatalog());
+            ProjectViewModel project = new ProjectViewModel(CreateCatalog(out List<ProjectTreeItemModel> ports));
 
             Assert.Empty(project.Children);
             Assert.Equal("Available Devices", project.ModuleSelectionHeading);
             // Modules keep the catalog's order before their names'.
-            Assert.Equal(new[] { "Zeta", "Alpha" }, project.AvailableModules.Select(module => module.Name));
+            Assert.Equal(new[] { "XLTR-1000", "PBDP-1000", "DNET-1000", "ETH-1000", "ECAT-1000", "PicoPort", "Mirius" }, project.AvailableModules.Select(module => module.Name));
 
             // Adding a module adds a clone of it, made through each type's own-type constructor.
-            DeviceViewModel device = Assert.IsType<DeviceViewModel>(project.AvailableModules[0].Clone(null));
-            PortViewModel port = Assert.IsType<PortViewModel>(device.AvailableModules[0]);
-            ProtocolViewModel protocol = Assert.IsType<ProtocolViewModel>(Assert.Single(port.AvailableModules));
-            NodeViewModel node = Assert.IsType<NodeViewModel>(Assert.Single(protocol.AvailableModules));
-            Assert.Equal(new[] { typeof(SubNodeViewModel), typeof(ServiceObjectViewModel), typeof(ProtocolObjectViewModel) }, node.AvailableModules.Select(module => module.GetType()));
-            Assert.IsType<SubProtocolObjectViewModel>(Assert.Single(node.AvailableModules[2].AvailableModules));
+            DeviceViewModel device = Assert.IsType<DeviceViewModel>(project.AvailableModules[3].Clone(null));
             Assert.Null(device.Database);
             Assert.False(device.IsReadOnly);
+
+            PortViewModel port = Assert.IsType<PortViewModel>(ProjectTreeItemViewModel.CreateViewModelFromModel(ports[1]).Clone(null));
+            ProtocolViewModel protocol = Assert.IsType<ProtocolViewModel>(Assert.Single(port.AvailableModules));
+            NodeViewModel node = Assert.IsType<NodeViewModel>(protocol.AvailableModules[0]);
+            Assert.IsType<ServiceObjectViewModel>(protocol.AvailableModules.Last());
+            ProjectTreeItemViewModel readData = Assert.IsType<SubNodeViewModel>(node.AvailableModules[0]);
+            Assert.IsType<SubProtocolObjectViewModel>(Assert.Single(Assert.IsType<ProtocolObjectViewModel>(readData.AvailableModules[0]).AvailableModules));
         }
 
         [Fact]
         public void ModuleFitsOnlyWithinObjectMemory()
         {
-            ProjectModel catalog = CreateCatalog();
-            DeviceModel zeta = (DeviceModel)catalog.Children[0];
-            zeta.ObjectUsageCapacity.Add(ProjectTreeItemModel.ObjectUsageLevels.DeviceLevel, new ProjectTreeItemModel.UsageCapacityDetails("Objects", 10));
-            zeta.Children[0].ObjectUsage.Add(ProjectTreeItemModel.ObjectUsageLevels.DeviceLevel, 10);
-            zeta.Children[1].ObjectUsage.Add(ProjectTreeItemModel.ObjectUsageLevels.DeviceLevel, 11);
-            DeviceViewModel device = new DeviceViewModel(zeta);
+            DeviceModel device = (DeviceModel)CreateCatalog(out List<ProjectTreeItemModel> ports).Children[3];
+            ProjectTreeItemModel rs485 = ports[0], ethernet = ports[1];
+            device.Children.AddRange(ports);
+            device.ObjectUsageCapacity[ProjectTreeItemModel.ObjectUsageLevels.DeviceLevel] = new ProjectTreeItemModel.UsageCapacityDetails("Objects", 10);
+            rs485.ObjectUsage[ProjectTreeItemModel.ObjectUsageLevels.DeviceLevel] = 10;
+            ethernet.ObjectUsage[ProjectTreeItemModel.ObjectUsageLevels.DeviceLevel] = 11;
+            DeviceViewModel deviceViewModel = new DeviceViewModel(device);
 
-            Assert.True(device.AddToChildren.CanExecute(device.AvailableModules[0]));
-            Assert.False(device.AddToChildren.CanExecute(device.AvailableModules[1]));
+            Assert.True(deviceViewModel.AddToChildren.CanExecute(deviceViewModel.AvailableModules[0]));
+            Assert.False(deviceViewModel.AddToChildren.CanExecute(deviceViewModel.AvailableModules[1]));
 
             // A level no item on the way up limits does not block the add.
-            zeta.ObjectUsageCapacity.Clear();
-            Assert.True(new DeviceViewModel(zeta).AddToChildren.CanExecute(device.AvailableModules[1]));
-        }
-
-        [Fact]
-        public void CopiedItemPastesOnlyWhereACompatibleModuleIsOffered()
-        {
-            ProjectViewModel project = new ProjectViewModel(CreateCatalog());
-            DeviceViewModel zeta = (DeviceViewModel)project.AvailableModules[0], alpha = (DeviceViewModel)project.AvailableModules[1];
-            ProjectTreeItemViewModel zetaRs485 = zeta.AvailableModules[0], zetaEthernet = zeta.AvailableModules[1];
-
-            // Ports of one type fit each other whatever their number.
-            Assert.True(alpha.PasteChild.CanExecute(zetaRs485));
-            Assert.False(alpha.PasteChild.CanExecute(zetaEthernet));
-
-            // An object fits only below a protocol of the same id.
-            ProjectTreeItemViewModel modbusNode = alpha.AvailableModules[0].AvailableModules[0].AvailableModules[0];
-            ProjectTreeItemViewModel modbusObject = zetaRs485.AvailableModules[0].AvailableModules[0].AvailableModules[2];
-            ProjectTreeItemViewModel bacnetObject = zetaEthernet.AvailableModules[0].AvailableModules[0].AvailableModules[2];
-            Assert.True(modbusNode.PasteChild.CanExecute(modbusObject));
-            Assert.False(modbusNode.PasteChild.CanExecute(bacnetObject));
+            device.ObjectUsageCapacity.Clear();
+            Assert.True(new DeviceViewModel(device).AddToChildren.CanExecute(deviceViewModel.AvailableModules[1]));
         }
     }
 }

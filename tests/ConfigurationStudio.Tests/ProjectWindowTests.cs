@@ -31,7 +31,7 @@ namespace ConfigurationStudio.Tests
             return child;
         }
 
-        private static void StripSettings(ProjectTreeItemModel item)
+        internal static void StripSettings(ProjectTreeItemModel item)
         {
             item.Settings.Clear();
             item.Children.Union(item.ImplicitChildren).ToList().ForEach(StripSettings);
