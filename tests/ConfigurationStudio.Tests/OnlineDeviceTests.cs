@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using ConfigurationStudio.Common.Handlers.OnlineDevice;
 using ConfigurationStudio.Messaging;
@@ -95,6 +96,28 @@ namespace ConfigurationStudio.Tests
             Assert.False(online.IsOnline);
             Assert.False(device.Database.Model.DatabaseSyncEnabled);
             Assert.Equal(new[] { "Device Connected", "Device Disconnected" }, notifications);
+        }
+
+        [Fact]
+        public void AnOnlineDeviceStaysInItsProjectUntilAnotherProjectReplacesItAndTakesItOffline()
+        {
+            var handler = new OnlineDeviceHandler(new StandInDeviceDiscoverer("1025"));
+            var main = new MainViewModel();
+            PropertyInfo project = typeof(MainViewModel).GetProperty("Project");
+            project.SetValue(main, new ProjectViewModel(new ProjectModel("Project")));
+            DeviceViewModel device = CreateDevice();
+            typeof(ProjectTreeItemViewModel).GetProperty("Parent").SetValue(device, main.Project);
+            main.Project.Children.Add(device);
+
+            handler.GoOnline.Execute(device);
+            IccOnlineDevice online = device.OnlineDevice;
+            Assert.False(main.Project.RemoveFromChildren.CanExecute(device));
+
+            // New and Open replace the project.
+            project.SetValue(main, new ProjectViewModel(new ProjectModel("Project")));
+            Assert.Null(device.OnlineDevice);
+            Assert.False(online.IsOnline);
+            Assert.False(device.Database.Model.DatabaseSyncEnabled);
         }
 
         [Fact]

@@ -27,6 +27,11 @@ namespace ConfigurationStudio.ViewModel
 
         public override string ModuleTypeString => "Port";
 
+        /// <summary>
+        /// An online device is read-only, so it stays in its project until it goes offline.
+        /// </summary>
+        public override bool IsRemovable => base.IsRemovable && OnlineDevice == null;
+
         public DeviceViewModel(DeviceModel device)
             : base(device)
         {

@@ -100,9 +100,12 @@ namespace ConfigurationStudio.ViewModel
 
             private set
             {
+                ProjectViewModel oldProject = _project;
+
                 _project = value;
 
-                RaisePropertyChanged("Project");
+                // Broadcast: the online devices of the project it replaces go offline.
+                RaisePropertyChanged("Project", oldProject, value, true);
                 RaisePropertyChanged("ProjectItems");
             }
         }

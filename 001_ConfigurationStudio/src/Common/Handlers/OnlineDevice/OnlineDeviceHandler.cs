@@ -54,7 +54,8 @@ namespace ConfigurationStudio.Common.Handlers.OnlineDevice
         #region Constructors
 
         /// <summary>
-        /// Starts the discovery; Cleanup stops it.
+        /// Starts the discovery; Cleanup stops it. A project replaced by another takes its online
+        /// devices offline.
         /// </summary>
         public OnlineDeviceHandler(ICustomDeviceDiscoverer discoverer)
         {
@@ -70,6 +71,8 @@ namespace ConfigurationStudio.Common.Handlers.OnlineDevice
             _discoverer.DeviceAttached += (sender, e) => _attachedDevices.Add((IccOnlineDevice)e.Device);
             _discoverer.DeviceDetached += HandleDeviceDetached;
             _discoverer.StartDiscovery();
+
+            Messenger.Default.Register<PropertyChangedMessage<ProjectViewModel>>(this, msg => _onlineDevices.Where(device => device.GetParentItem<ProjectViewModel>() == msg.OldValue).ToList().ForEach(Disconnect));
         }
 
         #endregion Constructors
