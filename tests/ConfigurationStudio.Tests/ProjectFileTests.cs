@@ -67,7 +67,7 @@ namespace ConfigurationStudio.Tests
             Set(ethernet, "IP Address", IPAddress.Parse("10.0.0.5"));
             Set(first, "Database Address", 100L);
             Set(second, "Data Type", 196L);
-            Set(diagnostics, "Database Address", 4112L);
+            Set(diagnostics, "Diagnostics Address", 4112L);
             Set(server, "Enable Server Write", false);
 
             DeviceModel serial = Copy((DeviceModel)template.Children.Last());
@@ -93,7 +93,11 @@ namespace ConfigurationStudio.Tests
             Assert.Equal(new[] { "Binary Value", "Analog Value" }, openedRead.ParsedChildren.Select(c => c.Name));
             Assert.Equal(100L, Value(openedRead.ParsedChildren[0], "Database Address"));
             Assert.Equal(196L, Value(openedRead.ParsedChildren[1], "Data Type"));
-            Assert.Equal(4112L, Value(Assert.Single(openedRead.ParsedChildren[1].ParsedChildren), "Database Address"));
+            Assert.Equal(4112L, Value(Assert.Single(openedRead.ParsedChildren[1].ParsedChildren), "Diagnostics Address"));
+
+            // A sub-object's settings join its object's details row by their headings: an object's
+            // own values are not overwritten by its Diagnostics'.
+            Assert.Empty(second.Settings.Select(s => s.SettingName).Intersect(diagnostics.Settings.Select(s => s.SettingName)));
         }
 
         [Fact]

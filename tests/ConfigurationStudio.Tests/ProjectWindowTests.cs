@@ -142,6 +142,11 @@ namespace ConfigurationStudio.Tests
             Assert.True(main.CanDrop(analog, binary));
             Assert.False(main.CanDrop(analog, node));
 
+            // A device's own ports are neither removed nor moved.
+            ProjectTreeItemViewModel port = protocol.Parent;
+            Assert.False(port.Parent.RemoveFromChildren.CanExecute(port));
+            Assert.False(port.IsMovable);
+
             // Dropped after itself it stays; before its sibling it moves, and so do the rows of
             // the object details above it. The move marks the project changed, as no change of
             // another project's items does.
@@ -160,6 +165,9 @@ namespace ConfigurationStudio.Tests
             string path = Path.GetTempFileName();
             File.WriteAllText(path, "<Project />");
             Assert.True(DeviceCatalog.CreateProject().LoadConfiguration(path));
+
+            File.WriteAllText(path, "<?xml version=\"1.0\"?><!-- no element -->");
+            Assert.False(DeviceCatalog.CreateProject().LoadConfiguration(path));
 
             File.WriteAllText(path, "<Other><Gateway><Config><Device>ETH-1000</Device></Config></Gateway></Other>");
             Assert.False(DeviceCatalog.CreateProject().LoadConfiguration(path));

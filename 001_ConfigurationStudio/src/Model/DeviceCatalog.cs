@@ -126,11 +126,12 @@ namespace ConfigurationStudio.Model
         }
 
         /// <summary>
-        /// An Ethernet port writes its static addresses only while DHCP is off.
+        /// A device's ports are fixed: they cannot be removed or moved. An Ethernet port writes its
+        /// static addresses only while DHCP is off.
         /// </summary>
         private static PortModel CreatePort(DeviceModel device, PortModel.PortTypeIds type, uint number)
         {
-            PortModel port = new PortModel(device, type, number, PortModel.GetPortString((uint)type, device.Id) + " " + number, false);
+            PortModel port = new PortModel(device, type, number, PortModel.GetPortString((uint)type, device.Id) + " " + number, false, true, false);
             XmlEntryModel element = AddElement(port, type + "_" + number);
 
             switch (type)
@@ -243,7 +244,7 @@ namespace ConfigurationStudio.Model
 
                 SubProtocolObjectModel diagnostics = new SubProtocolObjectModel(clientObject, (uint)SubProtocolObjectModel.SubProtocolObjectIds.DiagnosticsObject, "Diagnostics");
                 diagnostics.DatabaseMappings.Add(new DatabaseMappingGroup(diagnostics.Name, false, 0,
-                    new DatabaseMapping(DatabaseMappingTypes.DatabaseAddress, Number(diagnostics, AddElement(diagnostics, "Diagnostics"), "DatabaseAddress", "Database Address", DATABASE_SIZE, DATABASE_SIZE, DATABASE_SIZE + DIAGNOSTICS_SIZE - 16)),
+                    new DatabaseMapping(DatabaseMappingTypes.DatabaseAddress, Number(diagnostics, AddElement(diagnostics, "Diagnostics"), "DatabaseAddress", "Diagnostics Address", DATABASE_SIZE, DATABASE_SIZE, DATABASE_SIZE + DIAGNOSTICS_SIZE - 16)),
                     new DatabaseMapping(DatabaseMappingTypes.DataType, (int)DataTypes.Diagnostics), new DatabaseMapping(DatabaseMappingTypes.NumObjects, 1)));
                 clientObject.Children.Add(diagnostics);
                 parent.Children.Add(clientObject);

@@ -71,11 +71,11 @@ namespace ConfigurationStudio.Model
             // Fragment conformance accepts several top-level elements, which come back as a list.
             rootSettings.ConformanceLevel = ConformanceLevel.Fragment;
             // Parse errors and missing files are not caught here, so they reach the caller; readOk
-            // becomes true only after the parse finishes.
+            // becomes true only when the parse finishes with a root entry.
             using (XmlReader xmlReader = XmlReader.Create(filePath, rootSettings))
             {
                 rootEntries = XmlEntryModel.ParseConfiguration(xmlReader);
-                readOk = true;
+                readOk = rootEntries.Count > 0;
             }
 
             // Only the first parsed root and the project's first XML entry are used.
