@@ -15,7 +15,6 @@ using SolbeVo.Device_Discovery;
 using Xunit;
 using static ConfigurationStudio.Model.DatabaseModel;
 using static ConfigurationStudio.Model.DatabaseModel.DatabaseMapping;
-using static ConfigurationStudio.ViewModel.ParameterListViewModel;
 
 namespace ConfigurationStudio.Tests
 {
@@ -247,23 +246,6 @@ namespace ConfigurationStudio.Tests
             statistics.SelectedPort = 0;
             Thread.Sleep(300);
             Assert.False(statistics.CountersValid);
-        }
-
-        [Fact]
-        public void DriveParametersAreWholeWordsOfTheStandInDrive()
-        {
-            var discoverer = new StandInDeviceDiscoverer("8451");
-            IccOnlineDevice drive = null;
-            discoverer.DeviceAttached += (sender, e) => drive = (IccOnlineDevice)e.Device;
-            discoverer.StartDiscovery();
-            var handler = new ParameterListHandler();
-            ParameterListViewModel restore = handler.CreateViewModel(drive.ProductId, ParameterOperations.RESTORE);
-            List<ValueDriveParameter> writable = restore.ParameterList.OfType<ValueDriveParameter>().Where(p => p.AccessPermissions.HasFlag(DriveParameterBase.AccessPermissionTypes.WRITE)).ToList();
-            writable.ForEach(p => p.Value = p.ComNum * 0x0101);
-
-            Assert.True(handler.Restore(drive, restore));
-            Assert.True(handler.Backup(drive, handler.CreateViewModel(drive.ProductId, ParameterOperations.BACKUP)));
-            Assert.All(writable, p => Assert.Equal(p.ComNum * 0x0101, handler.Values[p.ParamNumString]));
         }
     }
 }

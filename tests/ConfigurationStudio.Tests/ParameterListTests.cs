@@ -1,10 +1,10 @@
 using System;
+using System.IO;
 using System.Linq;
 using ConfigurationStudio.Common.Handlers.OnlineDevice;
+using ConfigurationStudio.Stubs;
 using ConfigurationStudio.ViewModel;
 using SolbeVo;
-using SolbeVo.Device_Discovery;
-using SolbeVo.Device_Interfaces;
 using Xunit;
 using static ConfigurationStudio.ViewModel.ParameterListViewModel;
 using static ConfigurationStudio.ViewModel.ParameterListViewModel.PriorityDriveParameter;
@@ -14,33 +14,22 @@ namespace ConfigurationStudio.Tests
     public class ParameterListTests
     {
         /// <summary>
-        /// An "800 Series" device whose data are 16-bit words in memory.
+        /// The stand-in drive as the program attaches it (App.config), whose data are 16-bit words
+        /// in its byte order.
         /// </summary>
-        private class MemoryDevice : IccOnlineDevice
+        private static IccOnlineDevice AttachDrive()
         {
-            public readonly byte[] Memory = new byte[256];
-
-            public MemoryDevice() : base("Test", "1", 8451u, new Version(1, 0, 0, 0), SytarexDeviceEndianness.BIG_ENDIAN)
-            {
-                DataInterface = new MemoryInterface(this);
-            }
+            var discoverer = new StandInDeviceDiscoverer("8451");
+            IccOnlineDevice drive = null;
+            discoverer.DeviceAttached += (sender, e) => drive = (IccOnlineDevice)e.Device;
+            discoverer.StartDiscovery();
+            return drive;
         }
 
-        private class MemoryInterface : BaseDataInterface
+        private static byte[] Word(IccOnlineDevice drive, uint comNum)
         {
-            private readonly MemoryDevice _device;
-            public MemoryInterface(MemoryDevice device) : base(device) { _device = device; }
-            public override bool ReadDeviceData(uint offset, uint length, out byte[] data)
-            {
-                data = new byte[length];
-                Array.Copy(_device.Memory, offset * 2, data, 0, length);
-                return true;
-            }
-            public override bool WriteDeviceData(uint offset, uint length, byte[] data)
-            {
-                Array.Copy(data, 0, _device.Memory, offset * 2, length);
-                return true;
-            }
+            drive.DataInterface.ReadDeviceData(comNum, 2, out byte[] data);
+            return data;
         }
 
         private static ParameterListViewModel PriorityList()
@@ -82,20 +71,19 @@ namespace ConfigurationStudio.Tests
         [Fact]
         public void MonitorReadsVisibleRowsAndWritesEditedValues()
         {
-            var device = new MemoryDevice();
-            var viewModel = new ParameterListHandler().CreateViewModel(device.ProductId, ParameterOperations.MONITOR);
+            var drive = AttachDrive();
+            var viewModel = new ParameterListHandler().CreateViewModel(drive.ProductId, ParameterOperations.MONITOR);
             var rows = viewModel.ParameterList.Cast<MonitorDriveParameter>().ToList();
-            device.Memory[202] = 0x01;      // Output Frequency (comm number 101) = 300
-            device.Memory[203] = 0x2C;
-            device.Memory[5] = 9;           // Acceleration Time, not visible
+            drive.DataInterface.WriteDeviceData(101, 2, new byte[] { 0x2C, 0x01 });     // Output Frequency = 300
+            drive.DataInterface.WriteDeviceData(2, 2, new byte[] { 9, 0 });             // Acceleration Time, not visible
 
-            ParameterListHandler.PollMonitor(device, viewModel);
+            ParameterListHandler.PollMonitor(drive, viewModel);
             Assert.Equal(MonitorOnlineStatuses.IDLE, viewModel.MonitorOnlineStatus);
 
             viewModel.MonitorSyncParams = new[] { rows[0], rows[3] }.ToList();
             rows[0].Value = 7;
-            ParameterListHandler.PollMonitor(device, viewModel);
-            Assert.Equal(7, device.Memory[3]);
+            ParameterListHandler.PollMonitor(drive, viewModel);
+            Assert.Equal(new byte[] { 7, 0 }, Word(drive, 1));
             Assert.False(rows[0].IsValueDirty);
             Assert.Equal(300u, rows[3].Value);
             Assert.Equal(0u, rows[1].Value);
@@ -105,16 +93,39 @@ namespace ConfigurationStudio.Tests
         [Fact]
         public void BackupThenRestoreWritesOnlyWritableParameters()
         {
-            var device = new MemoryDevice();
+            var drive = AttachDrive();
             var handler = new ParameterListHandler();
-            device.Memory[3] = 5;           // Frequency Command
-            device.Memory[203] = 9;         // Output Frequency, read only
+            drive.DataInterface.WriteDeviceData(1, 2, new byte[] { 0x05, 0x01 });       // Frequency Command
+            drive.DataInterface.WriteDeviceData(101, 2, new byte[] { 9, 0 });           // Output Frequency, read only
 
-            Assert.True(handler.Backup(device, handler.CreateViewModel(device.ProductId, ParameterOperations.BACKUP)));
-            Array.Clear(device.Memory, 0, device.Memory.Length);
-            Assert.True(handler.Restore(device, handler.CreateViewModel(device.ProductId, ParameterOperations.RESTORE)));
-            Assert.Equal(5, device.Memory[3]);
-            Assert.Equal(0, device.Memory[203]);
+            Assert.True(handler.Backup(drive, handler.CreateViewModel(drive.ProductId, ParameterOperations.BACKUP)));
+            Assert.Equal(0x0105u, handler.Values["P01"]);
+            drive.DataInterface.WriteDeviceData(1, 2, new byte[2]);
+            drive.DataInterface.WriteDeviceData(101, 2, new byte[2]);
+            Assert.True(handler.Restore(drive, handler.CreateViewModel(drive.ProductId, ParameterOperations.RESTORE)));
+            Assert.Equal(new byte[] { 0x05, 0x01 }, Word(drive, 1));
+            Assert.Equal(new byte[2], Word(drive, 101));
+        }
+
+        [Fact]
+        public void SavedValuesLoadBackAndAWrongFileLoadsNothing()
+        {
+            var handler = new ParameterListHandler();
+            var list = handler.CreateViewModel(8451u, ParameterOperations.UPDATE);
+            list.ParameterList.OfType<ValueDriveParameter>().First().Value = 300;
+            string path = Path.GetTempFileName();
+
+            Assert.True(handler.Save(path, list));
+            var loaded = new ParameterListHandler();
+            Assert.True(loaded.Load(path));
+            Assert.Equal(300u, loaded.Values["P01"]);
+
+            // A line without a comma, after a good line.
+            File.WriteAllLines(path, new[] { "P02,7", "P01 300" });
+            Assert.False(loaded.Load(path));
+            Assert.Equal(0u, loaded.Values["P02"]);
+            File.Delete(path);
+            Assert.False(handler.Save(Path.GetTempPath(), list));
         }
     }
 }

@@ -91,15 +91,15 @@ namespace ConfigurationStudio.Common.Handlers.OnlineDevice
                     else if (((operation == ParameterOperations.BACKUP) && !Backup(device, viewModel)) ||
                              ((operation == ParameterOperations.RESTORE) && !Restore(device, viewModel)))
                     {
-                        Messenger.Default.Send(new DialogMessage(viewModel.WindowTitle + " failed.", null) { Caption = Utilities.GetApplicationTitle(), Icon = MessageBoxImage.Error });
+                        ReportFailure(viewModel.WindowTitle);
                     }
                     break;
                 case ParameterActions.SAVE:
                     Messenger.Default.Send(new FileDialogMessage(this, FileDialogMessage.FileDialogTypes.SaveFileDialog, (result, fileName) =>
                     {
-                        if (result == true)
+                        if ((result == true) && !Save(fileName, viewModel))
                         {
-                            Save(fileName, viewModel);
+                            ReportFailure("Save to " + fileName);
                         }
                     }) { Filter = VALUE_FILE_FILTER });
                     break;
@@ -108,8 +108,14 @@ namespace ConfigurationStudio.Common.Handlers.OnlineDevice
                     {
                         if (result == true)
                         {
-                            Load(fileName);
-                            Open(device, operation);
+                            if (Load(fileName))
+                            {
+                                Open(device, operation);
+                            }
+                            else
+                            {
+                                ReportFailure("Load from " + fileName);
+                            }
                         }
                     }) { Filter = VALUE_FILE_FILTER });
                     break;
@@ -239,23 +245,59 @@ namespace ConfigurationStudio.Common.Handlers.OnlineDevice
         }
 
         /// <summary>
-        /// Writes the selected parameters' values to a file, one "parameter,value" a line.
+        /// Writes the selected parameters' values to a file, one "parameter,value" a line; false if
+        /// the file could not be written.
         /// </summary>
-        public void Save(string fileName, ParameterListViewModel viewModel)
+        public bool Save(string fileName, ParameterListViewModel viewModel)
         {
             StoreValues(viewModel);
-            File.WriteAllLines(fileName, viewModel.ParameterList.OfType<ValueDriveParameter>().Where(p => p.Selected).Select(p => p.ParamNumString + "," + p.Value));
+
+            try
+            {
+                File.WriteAllLines(fileName, viewModel.ParameterList.OfType<ValueDriveParameter>().Where(p => p.Selected).Select(p => p.ParamNumString + "," + p.Value));
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+
+            return true;
         }
 
         /// <summary>
-        /// Reads "parameter,value" lines into Values.
+        /// Reads "parameter,value" lines into Values; false, and Values unchanged, if the file could
+        /// not be read or a line is not of that form.
         /// </summary>
-        public void Load(string fileName)
+        public bool Load(string fileName)
         {
-            foreach (string[] fields in File.ReadAllLines(fileName).Select(line => line.Split(',')))
+            Dictionary<string, UInt32> values = new Dictionary<string, UInt32>();
+
+            try
             {
-                Values[fields[0]] = UInt32.Parse(fields[1]);
+                foreach (string[] fields in File.ReadAllLines(fileName).Select(line => line.Split(',')))
+                {
+                    values[fields[0]] = UInt32.Parse(fields[1]);
+                }
             }
+            catch (Exception)
+            {
+                return false;
+            }
+
+            foreach (KeyValuePair<string, UInt32> value in values)
+            {
+                Values[value.Key] = value.Value;
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// Tells the user that the action failed.
+        /// </summary>
+        private static void ReportFailure(string action)
+        {
+            Messenger.Default.Send(new DialogMessage(action + " failed.", null) { Caption = Utilities.GetApplicationTitle(), Icon = MessageBoxImage.Error });
         }
 
         /// <summary>
