@@ -102,6 +102,10 @@ namespace ConfigurationStudio
                 {
                     SetDraggedItem(sender as DataGrid, row.Item);
                 }
+                else
+                {
+                    SetDraggedItem(sender as DataGrid, null);
+                }
             }
         }
         private void OnPreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)

@@ -623,7 +623,7 @@ namespace ConfigurationStudio {
             bool canInsert;
             if (DecideDropTarget(e, out canInsert))
             {
-                if (canInsert) { CreateInsertionAdorner(); }
+                if (canInsert) { RemoveInsertionAdorner(); CreateInsertionAdorner(); }
                 // Only accepted positions are marked handled. Refused ones bubble on to outer
                 // targets and finally to the window handler, which sets None.
                 e.Handled = true;
@@ -646,7 +646,9 @@ namespace ConfigurationStudio {
             {
                 if (canInsert)
                 {
-                    // Creates the line on first need, then moves it to the current side.
+                    // Creates the line on first need, or anew when the insert control changed,
+                    // then moves it to the current side.
+                    if (_insertionAdorner != null && _insertionAdorner.AdornedElement != _insertControl) { RemoveInsertionAdorner(); }
                     if (_insertionAdorner == null) { CreateInsertionAdorner(); }
                     UpdateInsertionAdornerPosition();
                 }
@@ -655,6 +657,11 @@ namespace ConfigurationStudio {
                     RemoveInsertionAdorner();
                 }
                 e.Handled = true;
+            }
+            else
+            {
+                // A refused position shows no line.
+                RemoveInsertionAdorner();
             }
         }
 

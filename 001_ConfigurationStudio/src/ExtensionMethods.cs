@@ -158,12 +158,12 @@ namespace ConfigurationStudio
 
                 for (int i = 0; i < newCollection.Count; ++i)
                 {
-                    // IndexOf finds the first equal item, so equal duplicates may be matched to
-                    // either copy.
-                    int oldIndex = collection.IndexOf(newCollection[i]);
-                    if (oldIndex >= 0 && oldIndex != i)
+                    // The search starts at i, so an equal duplicate already placed before i is
+                    // not matched again.
+                    int oldIndex = collection.Skip(i).ToList().IndexOf(newCollection[i]);
+                    if (oldIndex > 0)
                     {
-                        collection.Move(oldIndex, i);
+                        collection.Move(i + oldIndex, i);
                     }
                 }
             }
@@ -226,10 +226,9 @@ namespace ConfigurationStudio
                 // not too costly to enumerate.
                 var firstCount = first.Count();
                 var secondCount = second.Count();
-                // With equal counts the check is order-sensitive, so only unequal counts ignore
-                // order.
+                // With equal counts each item must occur as often in both, in any order.
                 if (firstCount == secondCount)
-                    return first.SequenceEqual(second);
+                    return first.All(obj => first.Count(o => Equals(o, obj)) == second.Count(o => Equals(o, obj)));
 
                 // First order sequences from smallest to largest
                 IEnumerable<TSource> small;

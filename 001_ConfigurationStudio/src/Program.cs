@@ -177,8 +177,9 @@ namespace ConfigurationStudio
                     {
                         ParseArguments(AppDomain.CurrentDomain.SetupInformation.ActivationArguments.ActivationData, out fileName, out options);
 
+                        // Activation data gives the path as a URI, as in Main.
                         if (fileName != null)
-                            Application.Current.Properties["ProjectFilePath"] = fileName;
+                            Application.Current.Properties["ProjectFilePath"] = new Uri(fileName).LocalPath;
 
                         if (options.Count > 0)
                             Application.Current.Properties["CommandLineOptions"] = options;

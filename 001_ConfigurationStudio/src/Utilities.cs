@@ -401,10 +401,11 @@ namespace ConfigurationStudio
 
         /// <summary>
         /// Returns the nearest ancestor of type T, excluding obj itself, or null at the root.
+        /// Inline content such as a hyperlink is no Visual, so it goes up to its logical parent.
         /// </summary>
         public static T FindVisualParent<T>(DependencyObject obj) where T : DependencyObject
         {
-            DependencyObject parentObject = (DependencyObject)System.Windows.Media.VisualTreeHelper.GetParent(obj);
+            DependencyObject parentObject = obj is ContentElement ? LogicalTreeHelper.GetParent(obj) : (DependencyObject)System.Windows.Media.VisualTreeHelper.GetParent(obj);
 
             T p = parentObject as T;
             if (p != null)
@@ -519,8 +520,8 @@ namespace ConfigurationStudio
                     bool found = false;
                     char readChar;
                     int newLineIndex = 0;
-                    // Text left after the last delimiter at end of stream is consumed but
-                    // discarded, and null is returned.
+                    // Text left after the last delimiter at end of stream is returned as the
+                    // last line, as StreamReader.ReadLine does.
                     while (!found && this.Peek() >= 0)
                     {
                         readChar = (char)this.Read();
@@ -535,17 +536,12 @@ namespace ConfigurationStudio
                         }
                         else
                         {
-                            // On a mismatch the match restarts only at the current character, so
-                            // partial overlaps are missed; e.g. delimiter "aab" is not found in
-                            // "aaab".
-                            newLineIndex = 0;
-                            if (readChar == NewLine[newLineIndex])
+                            // On a mismatch the match goes on from the longest end of the text
+                            // read that begins the delimiter, so partial overlaps are found; e.g.
+                            // delimiter "aab" in "aaab".
+                            while (newLineIndex > 0 && builder.ToString(builder.Length - newLineIndex, newLineIndex) != NewLine.Substring(0, newLineIndex))
                             {
-                                newLineIndex++;
-                                if (newLineIndex == NewLine.Length)
-                                {
-                                    found = true;
-                                }
+                                newLineIndex--;
                             }
                         }
                         if (found)
@@ -553,6 +549,10 @@ namespace ConfigurationStudio
                             // The delimiter itself is stripped from the returned text.
                             result = builder.ToString(0, builder.Length - NewLine.Length);
                         }
+                    }
+                    if (!found && builder.Length > 0)
+                    {
+                        result = builder.ToString();
                     }
                     return result;
                 }

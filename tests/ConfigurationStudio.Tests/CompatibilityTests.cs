@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using ConfigurationStudio.Model;
+using ConfigurationStudio.ViewModel;
 using Xunit;
 using static ConfigurationStudio.Tests.ProjectFileTests;
 
@@ -37,6 +38,21 @@ namespace ConfigurationStudio.Tests
             Assert.Equal(new[] { "Analog Value" }, writeData.Where(module => module.IsCompatible(copied)).Select(module => module.Name));
             Assert.False(nodes.Last().IsCompatible(copied));
             Assert.True(Find<ProtocolObjectModel>(Nodes(257u)[1].Children, "Analog Value").IsCompatible(copied));
+        }
+
+        [Fact]
+        public void SelectionSettingsAreCompatibleWhateverTheOrderOfTheirOptions()
+        {
+            KeyValuePair<string, object> low = new KeyValuePair<string, object>("Low", 1L), high = new KeyValuePair<string, object>("High", 2L);
+            SettingViewModel priority = Selection(low, high);
+
+            Assert.True(priority.IsCompatible(Selection(high, low)));
+            Assert.False(priority.IsCompatible(Selection(low, new KeyValuePair<string, object>("Cyclic", 3L))));
+        }
+
+        private static SettingViewModel Selection(params KeyValuePair<string, object>[] options)
+        {
+            return new SettingViewModel(new SettingModel("Priority", null, 1L, null, null, SettingModel.SettingValueTypes.Selection, options.ToList(), null, false));
         }
 
         [Fact]

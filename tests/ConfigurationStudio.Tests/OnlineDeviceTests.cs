@@ -182,6 +182,33 @@ namespace ConfigurationStudio.Tests
             Assert.True(WaitFor(() => device.Database.Model.GetBytes(0, 12).SequenceEqual(expected)));
         }
 
+        [Fact]
+        public void AFailedWriteStaysPendingAndAByteOfAWordDeviceIsWrittenInItsWord()
+        {
+            // Byte 10 lies past the stand-in's memory, so its write fails after byte 3's succeeds.
+            var small = new StandInDevice(1025u, "1.1", memorySize: 8) { IsOnline = true };
+            var database = new DatabaseModel(16, 0, 1, 0, 0, 16, DatabaseAccessTypes.BYTE_ADDRESSABLE, DatabaseReferenceTypes.REF_BY_DB_ADDR, DatabaseReferenceTypes.REF_BY_DB_ADDR, small);
+            database.SetUInt8(3, 0x11);
+            database.SetUInt8(10, 0x22);
+            database.DatabaseSyncEnabled = true;
+            Assert.True(WaitFor(() => database.DatabaseSyncError && Read(small, 3, 1)[0] == 0x11));
+            database.DatabaseSyncEnabled = false;
+            Thread.Sleep(300);
+            // A read-back keeps the edit that is still to be written.
+            database.SetBytes(10, new byte[] { 0xAA }, false);
+            Assert.Equal(0x22, database.GetUInt8(10));
+
+            // Device addresses count words: byte 5 goes out with byte 4, which keeps its value.
+            var words = new StandInDevice(1025u, "1.2", addressUnit: 2) { IsOnline = true };
+            words.DataInterface.WriteDeviceData(2, 1, new byte[] { 0x44 });
+            database = new DatabaseModel(16, 0, 1, 0, 0, 16, DatabaseAccessTypes.WORD_ADDRESSABLE, DatabaseReferenceTypes.REF_BY_DB_ADDR, DatabaseReferenceTypes.REF_BY_DB_ADDR, words);
+            database.SetBytes(4, new byte[] { 0x44 }, false);
+            database.SetUInt8(5, 0x55);
+            database.DatabaseSyncEnabled = true;
+            Assert.True(WaitFor(() => Read(words, 2, 2).SequenceEqual(new byte[] { 0x44, 0x55 })));
+            database.DatabaseSyncEnabled = false;
+        }
+
         [Theory]
         [InlineData(SytarexDeviceEndianness.BIG_ENDIAN, new byte[] { 0x12, 0x34, 0x56, 0x78 })]
         [InlineData(SytarexDeviceEndianness.LITTLE_ENDIAN, new byte[] { 0x78, 0x56, 0x34, 0x12 })]
@@ -221,6 +248,9 @@ namespace ConfigurationStudio.Tests
 
             handler.GoOffline.Execute(device);
             Assert.Empty(device.Database.Diagnostics);
+
+            // Without a database there is nothing to reset.
+            new DiagnosticsObjectViewModel(null, Map(device.Database, StandInDevice.DiagnosticsOffset, DataTypes.Diagnostics)).ResetCounters.Execute(null);
         }
 
         [Fact]

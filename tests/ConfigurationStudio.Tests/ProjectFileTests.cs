@@ -115,6 +115,19 @@ namespace ConfigurationStudio.Tests
         }
 
         [Fact]
+        public void AnEntryThatParsesItsValueTakesNothingFromANodeWithoutItsTag()
+        {
+            SettingModel rate = new SettingModel("Rate", 9600L, SettingModel.SettingValueTypes.Number);
+            XmlEntryModel template = new XmlEntryModel("Rate", new List<SettingModel> { rate }, null, (values, text) => values[0] = long.Parse(text));
+            template.Attributes.Add(new XmlEntryModel("Unit"));
+            XmlEntryModel port = new XmlEntryModel("Port");
+            port.Contents.Add(new XmlEntryModel("Name") { RawValue = "COM1" });
+
+            template.CopySettings(port);
+            Assert.Equal(9600L, rate.CurrentValue);
+        }
+
+        [Fact]
         public void StaticAddressesAreLeftOutWhileDhcpIsOn()
         {
             PortModel ethernet = (PortModel)DeviceCatalog.CreateProject().Children.First(d => d.Id == 1025u).ImplicitChildren.Last();

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using ConfigurationStudio.Model;
 using ConfigurationStudio.ViewModel;
@@ -35,6 +36,10 @@ namespace ConfigurationStudio.Tests
             Assert.Equal("Available Devices", project.ModuleSelectionHeading);
             // Modules keep the catalog's order before their names'.
             Assert.Equal(new[] { "XLTR-1000", "PBDP-1000", "DNET-1000", "ETH-1000", "ECAT-1000", "PicoPort", "Mirius" }, project.AvailableModules.Select(module => module.Name));
+            // The list sort places equal entries as any others.
+            ObservableCollection<int> order = new ObservableCollection<int> { 3, 1, 2, 1 };
+            order.Sort(Comparer<int>.Default);
+            Assert.Equal(new[] { 1, 1, 2, 3 }, order);
 
             // Adding a module adds a clone of it, made through each type's own-type constructor.
             DeviceViewModel device = Assert.IsType<DeviceViewModel>(project.AvailableModules[3].Clone(null));
@@ -62,6 +67,10 @@ namespace ConfigurationStudio.Tests
 
             Assert.True(deviceViewModel.AddToChildren.CanExecute(deviceViewModel.AvailableModules[0]));
             Assert.False(deviceViewModel.AddToChildren.CanExecute(deviceViewModel.AvailableModules[1]));
+
+            // A node that counts its largest child counts the module as a child of its own.
+            device.UseMaxChildObjectUsage = true;
+            Assert.False(new DeviceViewModel(device).AddToChildren.CanExecute(deviceViewModel.AvailableModules[1]));
 
             // A level no item on the way up limits does not block the add.
             device.ObjectUsageCapacity.Clear();

@@ -1841,8 +1841,8 @@ namespace ConfigurationStudio.Model
 
                     // Waits up to 100 ms. This paces the loop and also reports whether a setter
                     // signalled dirty data in the meantime, which triggers a write on the next
-                    // pass.
-                    initializeVerify = _databaseDirty.WaitOne(100);
+                    // pass. A failed pass writes again too, for the bytes it could not write.
+                    initializeVerify = _databaseDirty.WaitOne(100) || !dataReadOk;
                 }
                 else
                 {
@@ -1943,6 +1943,13 @@ namespace ConfigurationStudio.Model
         {
             bool dataWriteOk = false;
 
+            // The device address counts access units, so a run that starts inside a unit starts
+            // at that unit with its local bytes. Byte 5 of a WORD device is written as bytes 4
+            // and 5 at address 2.
+            int unitSize = DatabaseAccessType == DatabaseAccessTypes.DWORD_ADDRESSABLE ? 4 : (DatabaseAccessType == DatabaseAccessTypes.WORD_ADDRESSABLE ? 2 : 1);
+            length  += address % unitSize;
+            address -= address % unitSize;
+
             // Make sure we are in a sane state
             if(device != null &&
                device.DataInterface.GetConnectionStatus() == Device_Interfaces.InterfaceConnectionStatus.CONNECTED_READY &&
@@ -2009,7 +2016,7 @@ namespace ConfigurationStudio.Model
 
             _databaseMutex.WaitOne();
             // The list is copied and cleared before anything is written. Bytes from a run that
-            // fails are not put back into _databaseDirtyBytes.
+            // fails on are put back below.
             List<Int32> dirtyBytes = new List<Int32>(_databaseDirtyBytes);
             _databaseDirtyBytes.Clear();
             // Reset drops any signal raised by the writes that were just taken, so the sync thread
@@ -2031,12 +2038,11 @@ namespace ConfigurationStudio.Model
                     }
                     else
                     {
-                        // On a write failure the loop stops and the unwritten runs are left out.
-                        // The final write below is skipped because lastAddress is cleared.
+                        // On a write failure the loop stops at the failed run. The final write
+                        // below is skipped because serialLength is cleared.
                         dataWriteOk = WriteOnlineDatabaseBytes(device, (int)lastAddress, serialLength);
                         if(!dataWriteOk)
                         {
-                            lastAddress  = null;
                             serialLength = 0;
                             break;
                         }
@@ -2057,6 +2063,15 @@ namespace ConfigurationStudio.Model
             if(lastAddress != null && serialLength > 0)
             {
                 dataWriteOk = WriteOnlineDatabaseBytes(device, (int)lastAddress, serialLength);
+            }
+
+            // The bytes from the failed run on stay dirty, so the next pass writes them again and
+            // read-backs keep their local values.
+            if(!dataWriteOk)
+            {
+                _databaseMutex.WaitOne();
+                _databaseDirtyBytes.AddRange(dirtyBytes.Where(dirtyAddress => dirtyAddress >= lastAddress && !_databaseDirtyBytes.Contains(dirtyAddress)).ToList());
+                _databaseMutex.ReleaseMutex();
             }
 
             return dataWriteOk;

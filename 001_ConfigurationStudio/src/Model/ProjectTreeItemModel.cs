@@ -511,7 +511,7 @@ namespace ConfigurationStudio.Model
             ValidationFunctions = new Dictionary<uint, Func<List<object>, List<object>, string>>(item.ValidationFunctions);
             ValidationMembershipIds = new List<Tuple<uint, uint>>(item.ValidationMembershipIds);
             ObjectUsageCapacity = new Dictionary<ObjectUsageLevels, UsageCapacityDetails>(item.ObjectUsageCapacity);
-            ObjectUsage = item.ObjectUsage;
+            ObjectUsage = new Dictionary<ObjectUsageLevels, int>(item.ObjectUsage);
             UseMaxChildObjectUsage = item.UseMaxChildObjectUsage; 
             HierarchyMatchScope = item.HierarchyMatchScope;
             IsDetailsGeneratorRootOverride = item.IsDetailsGeneratorRootOverride; 

@@ -410,9 +410,9 @@ namespace ConfigurationStudio.Model
                 {
                     foreach (SettingDependency depend in this.DependencySourceList)
                     {
-                        // Unlike IsSettingNameEnabled, read-only dependencies count here like any
-                        // other, so a passing read-only condition enables the value in ANY mode
-                        // and a failing one disables it in ALL mode.
+                        // Unlike IsSettingNameEnabled, read-only dependencies count here: a
+                        // passing read-only condition enables the value in ANY mode and makes it
+                        // read-only in ALL mode, where a failing one leaves it enabled.
                         if (this.DependencySourceCombination == DependencyCombinations.ANY)
                         {
                             if (depend.CheckDependency())
@@ -422,7 +422,7 @@ namespace ConfigurationStudio.Model
                         }
                         else
                         {
-                            if (!depend.CheckDependency())
+                            if (depend.CheckDependency() == depend.IsReadOnlyDependency)
                             {
                                 return false;
                             }

@@ -360,7 +360,7 @@ namespace ConfigurationStudio.Model
                     {
                         // FindLast means that when a tag repeats, the last occurrence in the file
                         // wins. This may set entry to null; the attribute and content blocks below
-                        // then dereference entry without a null check.
+                        // then copy nothing.
                         entry = entry.Contents.FindLast(match => Tag == match.Tag);
                     }
 
@@ -385,7 +385,7 @@ namespace ConfigurationStudio.Model
                     }
                 }
 
-                if (Attributes.Count > 0)
+                if (Attributes.Count > 0 && entry != null)
                 {
                     // The ID rules here mirror IsIdMatch. A whole identifier stops at its first
                     // match, and a partial identifier stops at its first mismatch.
@@ -448,7 +448,7 @@ namespace ConfigurationStudio.Model
                     }
                 }
 
-                if (Contents.Count > 0)
+                if (Contents.Count > 0 && entry != null)
                 {
                     // Same identification and copy rules as for attributes, applied to the child
                     // entries.

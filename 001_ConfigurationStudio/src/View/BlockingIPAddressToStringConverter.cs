@@ -48,19 +48,18 @@ namespace ConfigurationStudio.View
         /// <param name="value">The value that is produced by the binding target.</param><param name="targetType">The type to convert to.</param><param name="parameter">The converter parameter to use.</param><param name="culture">The culture to use in the converter.</param>
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            // Raw text is cached before parsing, so invalid entries are kept for the next Convert
-            // and are not replaced.
-            lastTextValue = value as string;
-
             IPAddress ip;
             // TryParse accepts both IPv4 and IPv6 forms.
-            if (IPAddress.TryParse(lastTextValue, out ip))
+            if (IPAddress.TryParse(value as string, out ip))
             {
+                // Only text that parses is cached, so the next Convert replaces an invalid entry
+                // with the last good text.
+                lastTextValue = value as string;
                 return ip;
             }
 
-            // Invalid or empty text pushes null to the source property.
-            return null;
+            // Invalid or empty text is blocked: the source property keeps its last valid address.
+            return Binding.DoNothing;
         }
     }
 }

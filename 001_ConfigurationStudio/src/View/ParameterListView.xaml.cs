@@ -739,13 +739,13 @@ namespace ConfigurationStudio.View
 				try
 				{
 					// Spaces are removed before parsing, so the grouped text produced by Convert
-					// is accepted. Text that cannot be parsed, or is longer than 16 bits, becomes
-					// 0.
+					// is accepted. Text that cannot be parsed, or is longer than 16 bits, gives no
+					// value, which the binding reports as a conversion error.
 					returnInt = System.Convert.ToUInt16(original.Replace(" ", string.Empty), 2);
 				}
 				catch
 				{
-					returnInt = 0;
+					return DependencyProperty.UnsetValue;
 				}
 			}
 

@@ -108,8 +108,8 @@ namespace ConfigurationStudio.View
         /// <returns>An array of values that have been converted from the target value back to the source values.</returns>
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
         {
-            // All three slots are returned even when parsing fails; slots never assigned stay
-            // null.
+            // All three slots are returned; slots never assigned stay null. Text that fails to
+            // parse gives null instead, a failed conversion, so the edit is rejected.
             object []ret = new object[3];
             if (value != null && targetTypes != null && targetTypes.Count() == 3)
             {
@@ -174,6 +174,7 @@ namespace ConfigurationStudio.View
                 }
                 catch 
                 {
+                    ret = null;
                 }
             }
             return ret;

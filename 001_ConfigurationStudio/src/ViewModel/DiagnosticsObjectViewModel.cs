@@ -297,9 +297,9 @@ namespace ConfigurationStudio.ViewModel
 			var setData = new byte[4];
 			buffer = setData;
 			
-			this._database.SetBytes(this.Address 	  , buffer, true);
-			this._database.SetBytes(this.Address +  4 , buffer, true);
-			this._database.SetBytes(this.Address +  8 , buffer, true);
+			if (this._database != null) this._database.SetBytes(this.Address 	  , buffer, true);
+			if (this._database != null) this._database.SetBytes(this.Address +  4 , buffer, true);
+			if (this._database != null) this._database.SetBytes(this.Address +  8 , buffer, true);
 		}
 		
 		private void MappedItemPropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -311,8 +311,8 @@ namespace ConfigurationStudio.ViewModel
 					// The old address is removed before the new one is added, and _lastAddress is
 					// updated last, so the next move removes the address that is actually
 					// registered.
-					this._database.RemoveDiagnosticsAddress(this._lastAddress);
-					this._database.AddDiagnosticsAddress(this.Address);
+					if (this._database != null) this._database.RemoveDiagnosticsAddress(this._lastAddress);
+					if (this._database != null) this._database.AddDiagnosticsAddress(this.Address);
 					this._lastAddress = this.Address;
 					
 					this.RaisePropertyChanged("Address");

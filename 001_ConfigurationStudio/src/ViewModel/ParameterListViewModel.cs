@@ -929,9 +929,6 @@ namespace ConfigurationStudio.ViewModel
                     }
                     else
                     {
-                        // Global options are narrowed only in the else branch, that is, when a
-                        // group already exists. The first parameter of each group does not reduce
-                        // AllParamsPriorityOptions.
                         foreach (PriorityDriveParameter.ScanPriority priority in Enum.GetValues(typeof(PriorityDriveParameter.ScanPriority)))
                         {
                             if (GroupParamsPriorityOptions[groupName].Contains(priority) &&
@@ -939,12 +936,16 @@ namespace ConfigurationStudio.ViewModel
                             {
                                 GroupParamsPriorityOptions[groupName].Remove(priority);
                             }
+                        }
+                    }
 
-                            if (AllParamsPriorityOptions.Contains(priority) &&
-                                !priParam.PriorityOptions.Contains(priority))
-                            {
-                                AllParamsPriorityOptions.Remove(priority);
-                            }
+                    // Every parameter, the first of its group too, narrows the global options.
+                    foreach (PriorityDriveParameter.ScanPriority priority in Enum.GetValues(typeof(PriorityDriveParameter.ScanPriority)))
+                    {
+                        if (AllParamsPriorityOptions.Contains(priority) &&
+                            !priParam.PriorityOptions.Contains(priority))
+                        {
+                            AllParamsPriorityOptions.Remove(priority);
                         }
                     }
 

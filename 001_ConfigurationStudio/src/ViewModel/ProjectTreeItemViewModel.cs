@@ -1690,6 +1690,12 @@ namespace ConfigurationStudio.ViewModel
                 // Cloning leaves the passed instance, such as an entry of AvailableModules,
                 // untouched and without a parent.
                 item = item.Clone(null);
+
+                // An add by the user whose clone fails is reported, as a failed paste is.
+                if (item == null && !useTempChildren)
+                {
+                    Messenger.Default.Send(new DialogMessage("The add operation cannot be performed.\nThe item could not be copied.", null) { Caption = Utilities.GetApplicationTitle(), Icon = MessageBoxImage.Error });
+                }
             }
 
             // A device without a database gets one. When the source was a device with a database,
@@ -1848,7 +1854,6 @@ namespace ConfigurationStudio.ViewModel
         /// <param name="item"></param>
         public void PerformRemoveFromChildren(ProjectTreeItemViewModel item, bool useTempChildren = false, bool disposeItem = true)
         {
-            Type itemType = item.GetType();
             bool availableModulesChanged = false;
             bool foundNewSelection = false;
             int curIndex = -1;
@@ -1912,14 +1917,13 @@ namespace ConfigurationStudio.ViewModel
                     }
                 }
 
-                ConstructorInfo ctor = itemType.GetConstructor(new Type[] { item._itemModel.GetType() });
                 // On a node that holds only one child, the whole module list is rebuilt from the
-                // model's children.
+                // model's children, each as the view model of its own type.
                 if (!SupportsMultipleModules)
                 {
                     foreach (ProjectTreeItemModel model in _itemModel.Children)
                     {
-                        AvailableModules.Add((ProjectTreeItemViewModel)ctor.Invoke(new object[] { model }));
+                        AvailableModules.Add(CreateViewModelFromModel(model));
                     }
 
                     availableModulesChanged = true;
@@ -1931,7 +1935,7 @@ namespace ConfigurationStudio.ViewModel
                     ProjectTreeItemModel model = _itemModel.Children.Find(match => match.Id == item._itemModel.Id);
                     if (model != null)
                     {
-                        AvailableModules.Add((ProjectTreeItemViewModel)ctor.Invoke(new object[] { model }));
+                        AvailableModules.Add(CreateViewModelFromModel(model));
                         availableModulesChanged = true;
                     }
                 }
@@ -1944,8 +1948,7 @@ namespace ConfigurationStudio.ViewModel
 
                     if (model != null)
                     {
-                        ctor = itemType.GetConstructor(new Type[] { model.GetType() });
-                        ProjectTreeItemViewModel newChild = (ProjectTreeItemViewModel)ctor.Invoke(new object[] { model });
+                        ProjectTreeItemViewModel newChild = CreateViewModelFromModel(model);
                         PerformAddToChildren(newChild, useTempChildren, false);
 
                         if (curIndex >= 0)
@@ -2586,7 +2589,7 @@ namespace ConfigurationStudio.ViewModel
                     if ((!availableModule.IsModuleSelected && SelectedModule.Equals(availableModule)) ||
                         (availableModule.IsModuleSelected && !SelectedModule.Equals(availableModule)))
                     {
-                        SelectedModule.IsSelected = false;
+                        SelectedModule.IsModuleSelected = false;
                         SelectedModule = null;
 
                         raisePropertyChanged = true;
@@ -2933,15 +2936,16 @@ namespace ConfigurationStudio.ViewModel
             if (result != null && (bool)result && !string.IsNullOrEmpty(Summary))
             {
                 BackgroundWorker worker = new BackgroundWorker();
+                // The summary text is built here, on the UI thread, which owns the tree.
+                string summary = Summary;
 
                 worker.DoWork +=
                     (obj, workArgs) =>
                     {
-                        // A StreamWriter opened on a path overwrites any existing file. The
-                        // summary text is rebuilt here, when the work runs.
+                        // A StreamWriter opened on a path overwrites any existing file.
                         using (StreamWriter writer = new StreamWriter(filePath))
                         {
-                            writer.Write(Summary);
+                            writer.Write(summary);
                         }
 
                         workArgs.Result = true;
@@ -3109,6 +3113,14 @@ namespace ConfigurationStudio.ViewModel
                                     }
                                 }
 
+                                // The item is not a child yet, so at the first level it counts as
+                                // a new child of its own usage.
+                                if (curChildLevel == item && curUsage < usage.Value)
+                                {
+                                    curUsage = usage.Value;
+                                    maxUsageIsCurChild = true;
+                                }
+
                                 canAdd = curTopLevel.ObjectUsageCapacity[usage.Key].Capacity >= curUsage;
                                 if (!canAdd || !maxUsageIsCurChild)
                                 {
@@ -3148,7 +3160,7 @@ namespace ConfigurationStudio.ViewModel
                         canAdd = true;
                     }
 
-                    if (!canAdd || (curTopLevel != null && curTopLevel.UseMaxChildObjectUsage && !maxUsageIsCurChild))
+                    if (!canAdd)
                     {
                         break;
                     }

@@ -191,9 +191,12 @@ namespace ConfigurationStudio.ViewModel
             if (result == true && ProjectTreeItemDetailsHeadings != null && ProjectTreeItemDetailsList != null)
             {
                 BackgroundWorker generator = new BackgroundWorker();
+                // The headings and rows are copied here, on the UI thread, so edits made while the
+                // file is written do not reach the worker.
+                List<string> headings = new List<string>(ProjectTreeItemDetailsHeadings);
+                List<ProjectTreeItemDetailsPair> rows = new List<ProjectTreeItemDetailsPair>(ProjectTreeItemDetailsList);
 
-                // This runs on a pool thread while reading the live headings and rows. It keeps no
-                // copy of either.
+                // This runs on a pool thread and reads only the copies.
                 generator.DoWork += (object obj, DoWorkEventArgs workArgs) =>
                 {
                     string path = workArgs.Argument as string;
@@ -201,18 +204,18 @@ namespace ConfigurationStudio.ViewModel
                     {
                         using (StreamWriter writer = new StreamWriter(path))
                         {
-                            for (int i = 0; i < ProjectTreeItemDetailsHeadings.Count; i++)
+                            for (int i = 0; i < headings.Count; i++)
                             {
-                                if (ProjectTreeItemDetailsHeadings[i] != null)
+                                if (headings[i] != null)
                                 {
                                     // Commas are removed rather than quoted, so no field can split
                                     // into two columns. For example, "Rate, Hz" is written as
                                     // "Rate Hz".
-                                    writer.Write(ProjectTreeItemDetailsHeadings[i].Replace(",", null));
+                                    writer.Write(headings[i].Replace(",", null));
                                 }
 
                                 // A separator goes between columns but not after the last one.
-                                if (i + 1 < ProjectTreeItemDetailsHeadings.Count)
+                                if (i + 1 < headings.Count)
                                 {
                                     writer.Write(",");
                                 }
@@ -220,16 +223,16 @@ namespace ConfigurationStudio.ViewModel
 
                             writer.WriteLine();
 
-                            foreach (ProjectTreeItemDetailsPair itemPair in ProjectTreeItemDetailsList)
+                            foreach (ProjectTreeItemDetailsPair itemPair in rows)
                             {
                                 if (itemPair != null && itemPair.Details != null)
                                 {
-                                    for (int i = 0; i < ProjectTreeItemDetailsHeadings.Count; i++)
+                                    for (int i = 0; i < headings.Count; i++)
                                     {
                                         // Each cell is looked up by heading. Output columns
                                         // therefore follow the heading order, whatever order a
                                         // row's details list is in.
-                                        KeyValuePair<string, string> detail = itemPair.Details.Find(match => match.Key == ProjectTreeItemDetailsHeadings[i]);
+                                        KeyValuePair<string, string> detail = itemPair.Details.Find(match => match.Key == headings[i]);
                                         // Find returns default(KeyValuePair) when nothing matches.
                                         // Comparing against a new default pair tells "no detail
                                         // for this heading" apart from a real entry, and a missing
@@ -239,7 +242,7 @@ namespace ConfigurationStudio.ViewModel
                                             writer.Write(detail.Value.Replace(",", null));
                                         }
 
-                                        if (i + 1 < ProjectTreeItemDetailsHeadings.Count)
+                                        if (i + 1 < headings.Count)
                                         {
                                             writer.Write(",");
                                         }
@@ -432,6 +435,10 @@ namespace ConfigurationStudio.ViewModel
                             {
                                 resetItems.Add(itemPair.Objects[0]);
                             }
+
+                            // The objects of the cleared rows stop pushing updates to this table;
+                            // the rebuild below subscribes the current ones again.
+                            itemPair.Objects?.ForEach(rowObject => rowObject.SettingChanged -= HandleObjectDetailsItemPropertyChanged);
                         }
 
                         // Rows are rebuilt from scratch below, using sender as the new list.
@@ -641,7 +648,9 @@ namespace ConfigurationStudio.ViewModel
                                     }
                                     // Subscribed for every shown generator, including non-root
                                     // containers and appending objects, so a setting edit always
-                                    // reaches the rows that hold its values.
+                                    // reaches the rows that hold its values. A child added again
+                                    // is subscribed once.
+                                    child.SettingChanged -= HandleObjectDetailsItemPropertyChanged;
                                     child.SettingChanged += HandleObjectDetailsItemPropertyChanged;
                                 }
                             }

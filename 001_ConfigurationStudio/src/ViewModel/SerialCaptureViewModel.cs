@@ -722,9 +722,11 @@ namespace ConfigurationStudio.ViewModel
 
             try
             {
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_SerialPort");
-
-                foreach (ManagementObject queryObj in searcher.Get())
+                // The searcher, its results and each object hold native resources, so all are
+                // disposed after use.
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_SerialPort"))
+                using (ManagementObjectCollection serialPorts = searcher.Get())
+                foreach (ManagementObject queryObj in serialPorts)
                 {
                     string deviceName = null;
                     string pnpDeviceId = queryObj["PNPDeviceID"] as string;
@@ -771,6 +773,8 @@ namespace ConfigurationStudio.ViewModel
 
                         AvailableComPorts.Add(new Tuple<string, string>(deviceName, queryObj["DeviceID"] as string));
                     }
+
+                    queryObj.Dispose();
                 }
             }
             catch
@@ -1282,9 +1286,10 @@ namespace ConfigurationStudio.ViewModel
                 int recordHeaderEnd = line.IndexOf(']') - 1;
                 int recordHeaderDelimit = line.IndexOf('.') + 1;
 
-                // The microseconds are the digits between '.' and ']'. For "RX [  12.345678]: ",
-                // usString is "345678".
-                string secString = line.Substring(recordHeaderStart, recordHeaderEnd - recordHeaderDelimit - 3);
+                // The seconds are the text between '[' and '.', the microseconds the digits
+                // between '.' and ']'. For "RX [  12.345678]: ", secString is "  12" and usString
+                // is "345678".
+                string secString = line.Substring(recordHeaderStart, recordHeaderDelimit - 1 - recordHeaderStart);
                 string usString = line.Substring(recordHeaderDelimit, recordHeaderEnd - recordHeaderDelimit + 1);
 
                 bool parsingErrors = false;
