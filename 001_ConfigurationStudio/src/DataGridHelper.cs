@@ -195,13 +195,13 @@ namespace ConfigurationStudio
                 if(scrollContainer != null)
                 {
                     double y = e.GetPosition(grid).Y;
-                    double yTop = grid.ActualHeight;
+                    double yBottom = grid.ActualHeight;
                     if(headerPresenter != null)
                     {
                         // Measures from the top of the rows area, so the 40px band sits below the
                         // column headers.
                         y = y - headerPresenter.ActualHeight;
-                        yTop = yTop - headerPresenter.ActualHeight;
+                        yBottom = yBottom - headerPresenter.ActualHeight;
                     }
                     if(y < topMargin == true)
                     {
@@ -218,7 +218,7 @@ namespace ConfigurationStudio
                     }
                     else
                     {
-                        if(y > (yTop - topMargin) == true)
+                        if(y > (yBottom - topMargin) == true)
                         {
                             // The same clamp applies at the bottom, against ScrollableHeight.
                             if(dy > (scrollContainer.ScrollableHeight - scrollContainer.VerticalOffset))

@@ -845,7 +845,7 @@ namespace ConfigurationStudio {
             var customData = e.Data.GetData(_customDragDropDataFormat.Name);
             #endregion
 
-            CanDropDelegate canDrop2 = GetCanDropDelegate(_targetControl);
+            CanDropDelegate canDropDelegate = GetCanDropDelegate(_targetControl);
 
             #region dropTests
 
@@ -867,11 +867,11 @@ namespace ConfigurationStudio {
             }
 
             //check if we can drop
-            if (canDrop2 != null)
+            if (canDropDelegate != null)
             {
                 // Without a CanDrop delegate canDrop stays false, so nothing is ever accepted
                 // here.
-                canDrop = canDrop2(dragObject, _targetItem, customData, e, ref _isInFirstHalf, out _insertTarget);
+                canDrop = canDropDelegate(dragObject, _targetItem, customData, e, ref _isInFirstHalf, out _insertTarget);
             }
 
 

@@ -7,8 +7,8 @@ namespace ConfigurationStudio
 {
     public class ExtendedViewModelBase : ViewModelBase, INotifyPropertyChanging
     {
-        private PropertyChangingEventHandler eh;
-        protected PropertyChangingEventHandler PropertyChangingHandler { get { return eh; } }
+        private PropertyChangingEventHandler _propertyChanging;
+        protected PropertyChangingEventHandler PropertyChangingHandler { get { return _propertyChanging; } }
         /// <summary>
         /// Hides the base event with `new`, so subscribers holding a ViewModelBase reference attach
         /// to the base event instead of this one.
@@ -17,26 +17,26 @@ namespace ConfigurationStudio
         {
             add
             {
-                PropertyChangingEventHandler obj = eh;
-                // Lock-free update. If another thread changed eh between the read and the swap,
+                PropertyChangingEventHandler current = _propertyChanging;
+                // Lock-free update. If another thread changed the handler between the read and the swap,
                 // the loop retries with the newer value, so no subscription is lost.
                 while (true)
                 {
-                    PropertyChangingEventHandler eh2 = obj;
-                    PropertyChangingEventHandler eh3 = (PropertyChangingEventHandler)Delegate.Combine(eh2, value);
-                    obj = System.Threading.Interlocked.CompareExchange(ref eh, eh3, eh2);
-                    if ((object)obj == eh2) break;
+                    PropertyChangingEventHandler expected = current;
+                    PropertyChangingEventHandler updated = (PropertyChangingEventHandler)Delegate.Combine(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref _propertyChanging, updated, expected);
+                    if ((object)current == expected) break;
                 }
             }
             remove
             {
-                PropertyChangingEventHandler obj = eh;
+                PropertyChangingEventHandler current = _propertyChanging;
                 while (true)
                 {
-                    PropertyChangingEventHandler eh2 = obj;
-                    PropertyChangingEventHandler eh3 = (PropertyChangingEventHandler)Delegate.Remove(eh2, value);
-                    obj = System.Threading.Interlocked.CompareExchange(ref eh, eh3, eh2);
-                    if ((object)obj == eh2) break;
+                    PropertyChangingEventHandler expected = current;
+                    PropertyChangingEventHandler updated = (PropertyChangingEventHandler)Delegate.Remove(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref _propertyChanging, updated, expected);
+                    if ((object)current == expected) break;
                 }
             }
         }
@@ -48,7 +48,7 @@ namespace ConfigurationStudio
         {
             // The handler is copied first so that a concurrent removal cannot null it between the
             // check and the call.
-            PropertyChangingEventHandler handler = eh;
+            PropertyChangingEventHandler handler = _propertyChanging;
             if (handler != null)
                 handler(this, new PropertyChangingEventArgs(propertyName));
         }

@@ -1013,7 +1013,7 @@ namespace ConfigurationStudio.Model
         /// </summary>
         public static List<XmlEntryModel> ParseConfiguration(XmlReader reader)
         {
-            List<XmlEntryModel> emptyEntry = new List<XmlEntryModel>();
+            List<XmlEntryModel> entries = new List<XmlEntryModel>();
             XmlEntryModel entry = null;
 
             // Move to the first element
@@ -1081,10 +1081,10 @@ namespace ConfigurationStudio.Model
                     }
                 }
 
-                emptyEntry.Add(entry);
+                entries.Add(entry);
             }
 
-            return emptyEntry;
+            return entries;
         }
 
         /// <summary>

@@ -2179,11 +2179,11 @@ namespace ConfigurationStudio.ViewModel
                             // Errors from this validation function are cleared once, before both
                             // passes. Errors raised in the first and the second pass therefore add
                             // up on the same settings.
-                            foreach (List<SettingViewModel> setting in settings.Values)
+                            foreach (List<SettingViewModel> settingGroup in settings.Values)
                             {
-                                foreach (SettingViewModel setting1 in setting)
+                                foreach (SettingViewModel setting in settingGroup)
                                 {
-                                    setting1.ClearSettingValueErrors(validationFunction.Key);
+                                    setting.ClearSettingValueErrors(validationFunction.Key);
                                 }
                             }
 
@@ -2277,11 +2277,11 @@ namespace ConfigurationStudio.ViewModel
                         items = GetItemsForValidation(validationFunction.Key);
                         if (items != null && items.Keys != null && items.Keys.Count > 0)
                         {
-                            foreach (List<ProjectTreeItemViewModel> item in items.Values)
+                            foreach (List<ProjectTreeItemViewModel> itemGroup in items.Values)
                             {
-                                foreach (ProjectTreeItemViewModel item1 in item)
+                                foreach (ProjectTreeItemViewModel item in itemGroup)
                                 {
-                                    item1.ClearItemErrors(validationFunction.Key);
+                                    item.ClearItemErrors(validationFunction.Key);
                                 }
                             }
 
@@ -3064,13 +3064,13 @@ namespace ConfigurationStudio.ViewModel
 
             if (item != null && item.ObjectUsage != null && item.ObjectUsage.Count > 0)
             {
-                bool maxUsageIsCurChild, startLevelSkipped;
+                bool maxUsageIsCurChild, capacityFound;
                 ProjectTreeItemViewModel curTopLevel, curChildLevel;
                 foreach (KeyValuePair<ProjectTreeItemModel.ObjectUsageLevels, int> usage in item.ObjectUsage)
                 {
                     canAdd = false;
                     maxUsageIsCurChild = false;
-                    startLevelSkipped = false;
+                    capacityFound = false;
 
                     curTopLevel = this;
                     curChildLevel = item;
@@ -3079,7 +3079,7 @@ namespace ConfigurationStudio.ViewModel
                     {
                         if (curTopLevel.ObjectUsageCapacity != null && curTopLevel.ObjectUsageCapacity.ContainsKey(usage.Key))
                         {
-                            startLevelSkipped = true;
+                            capacityFound = true;
 
                             int curUsage = 0;
                             // Max-child mode: a node's usage is its largest per-child usage. The
@@ -3153,9 +3153,9 @@ namespace ConfigurationStudio.ViewModel
                         curTopLevel = curTopLevel.Parent;
                     }
 
-                    // startLevelSkipped stays false when no node on the path has a capacity for
+                    // capacityFound stays false when no node on the path has a capacity for
                     // this level. That level then does not limit the add.
-                    if (!canAdd && !startLevelSkipped)
+                    if (!canAdd && !capacityFound)
                     {
                         canAdd = true;
                     }

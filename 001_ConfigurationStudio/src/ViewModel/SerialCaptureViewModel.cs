@@ -907,7 +907,7 @@ namespace ConfigurationStudio.ViewModel
 
                 worker.DoWork += (object obj, DoWorkEventArgs workArgs) =>
                 {
-                    bool warningMsg = false;
+                    bool saveSuccessful = false;
                     string path = workArgs.Argument as string;
 
                     try
@@ -928,16 +928,16 @@ namespace ConfigurationStudio.ViewModel
                                     _captureStream.CopyTo(fileStream);
                                 }
 
-                                warningMsg = true;
+                                saveSuccessful = true;
                             }
                         }
                     }
                     catch
                     {
-                        warningMsg = false;
+                        saveSuccessful = false;
                     }
 
-                    workArgs.Result = warningMsg;
+                    workArgs.Result = saveSuccessful;
                 };
 
                 worker.RunWorkerCompleted += (object obj, RunWorkerCompletedEventArgs workArgs) =>
