@@ -405,7 +405,7 @@ namespace ConfigurationStudio
         /// </summary>
         public static T FindVisualParent<T>(DependencyObject obj) where T : DependencyObject
         {
-            DependencyObject parentObject = obj is ContentElement ? LogicalTreeHelper.GetParent(obj) : (DependencyObject)System.Windows.Media.VisualTreeHelper.GetParent(obj);
+            DependencyObject parentObject = obj is ContentElement ? LogicalTreeHelper.GetParent(obj) : System.Windows.Media.VisualTreeHelper.GetParent(obj);
 
             T p = parentObject as T;
             if (p != null)

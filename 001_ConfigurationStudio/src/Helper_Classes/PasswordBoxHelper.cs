@@ -65,7 +65,7 @@ namespace ConfigurationStudio.Helper_Classes
 
             // While the change came from the box itself the box already holds the text, and
             // reassigning it would reset the caret.
-            if (!(bool)GetIsUpdating(passwordBox))
+            if (!GetIsUpdating(passwordBox))
             {
                 passwordBox.Password = (string)e.NewValue;
             }

@@ -213,15 +213,15 @@ namespace ConfigurationStudio.Model
 
         public Func<string, string> GetIdStringFromValue { get; set; }
 
-        public XmlEntryModel() : this((string)null, (List<SettingModel>)null, (Func<List<object>, string>)null, (Action<List<object>, string>)null, (Func<List<object>, byte[]>)null, (Action<List<object>, byte[]>)null)
+        public XmlEntryModel() : this(null, null, null, null, null, null)
         {
         }
 
-        public XmlEntryModel(string tag) : this(tag, (List<SettingModel>)null, (Func<List<object>, string>)null, (Action<List<object>, string>)null, (Func<List<object>, byte[]>)null, (Action<List<object>, byte[]>)null)
+        public XmlEntryModel(string tag) : this(tag, null, null, null, null, null)
         {
         }
 
-        public XmlEntryModel(string tag, List<SettingModel> settings, Func<List<object>, string> getValueFunction, Action<List<object>, string> parseValueFunction) : this(tag, settings , getValueFunction, parseValueFunction, (Func<List<object>, byte[]>)null, (Action<List<object>, byte[]>)null)
+        public XmlEntryModel(string tag, List<SettingModel> settings, Func<List<object>, string> getValueFunction, Action<List<object>, string> parseValueFunction) : this(tag, settings , getValueFunction, parseValueFunction, null, null)
         {
         }
 

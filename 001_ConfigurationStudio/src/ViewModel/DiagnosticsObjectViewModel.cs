@@ -292,10 +292,7 @@ namespace ConfigurationStudio.ViewModel
 		/// </summary>
 		private void ExecuteResetCounters()
 		{
-			byte[] buffer;
-			
-			var setData = new byte[4];
-			buffer = setData;
+			byte[] buffer = new byte[4];
 			
 			if (this._database != null) this._database.SetBytes(this.Address 	  , buffer, true);
 			if (this._database != null) this._database.SetBytes(this.Address +  4 , buffer, true);

@@ -2292,7 +2292,7 @@ namespace ConfigurationStudio.ViewModel
                             // passed with null as the second list.
                             if (sortedKeys.Count == 1)
                             {
-                                errorMessage = validationFunction.Value.Invoke(items[sortedKeys[0]].Cast<ProjectTreeItemViewModel>().Select(item => item._itemModel).Cast<object>().ToList(), null);
+                                errorMessage = validationFunction.Value.Invoke(items[sortedKeys[0]].Select(item => item._itemModel).Cast<object>().ToList(), null);
 
                                 if (errorMessage != null)
                                 {
@@ -2306,7 +2306,7 @@ namespace ConfigurationStudio.ViewModel
                             {
                                 // With more than one group, only the lists under the two lowest
                                 // keys are passed to the function.
-                                errorMessage = validationFunction.Value.Invoke(items[sortedKeys[0]].Cast<ProjectTreeItemViewModel>().Select(item => item._itemModel).Cast<object>().ToList(), items[sortedKeys[1]].Cast<ProjectTreeItemViewModel>().Select(item => item._itemModel).Cast<object>().ToList());
+                                errorMessage = validationFunction.Value.Invoke(items[sortedKeys[0]].Select(item => item._itemModel).Cast<object>().ToList(), items[sortedKeys[1]].Select(item => item._itemModel).Cast<object>().ToList());
 
                                 if (errorMessage != null)
                                 {

@@ -1194,8 +1194,8 @@ namespace ConfigurationStudio.ViewModel
             {
                 int retval = 0;
 
-                ProjectTreeItemDetailsPair item1 = (ProjectTreeItemDetailsPair)x;
-                ProjectTreeItemDetailsPair item2 = (ProjectTreeItemDetailsPair)y;
+                ProjectTreeItemDetailsPair item1 = x;
+                ProjectTreeItemDetailsPair item2 = y;
 
                 SortDescription sortDesc = this._sortDesc;
 
