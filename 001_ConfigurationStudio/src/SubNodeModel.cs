@@ -50,7 +50,7 @@ namespace ConfigurationStudio
             // Set after the base constructor runs, so the base sees neither value during its own
             // initialization.
             CompatibilityType = CompatiblityTypes.SUB_NODE;
-            HierarchyMatchScope = 2;
+            HierarchyMatchScope = (uint)CompatibilityScopes.PROTOCOL;
         }
 
         /// <summary>

@@ -76,7 +76,7 @@ namespace ConfigurationStudio.Model
          }
 
          // Ports match at scope 1, one level above the scopes computed for sub-protocol objects.
-         HierarchyMatchScope = 1;
+         HierarchyMatchScope = MatchScopes.Siblings;
       }
 
       public PortModel(PortModel port) :

@@ -44,10 +44,10 @@ namespace ConfigurationStudio.Model
       {
       }
       /// <summary>
-      /// Constructors without an id use 0xFFFFFFFF, which lies outside the enum values below.
+      /// Constructors without an id use NO_ID, which lies outside the enum values below.
       /// </summary>
       public SubProtocolObjectModel(ProtocolObjectModel parentServiceObject, string name, string imageUri) :
-         this(parentServiceObject, 0xFFFFFFFF, name, imageUri, true, true)
+         this(parentServiceObject, NO_ID, name, imageUri, true, true)
       {
       }
       public SubProtocolObjectModel(ProtocolObjectModel parentServiceObject, uint id, string name, bool isConsumable) :
@@ -59,11 +59,11 @@ namespace ConfigurationStudio.Model
       {
       }
       public SubProtocolObjectModel(ProtocolObjectModel parentServiceObject, string name, string imageUri, bool isConsumable) :
-         this(parentServiceObject, 0xFFFFFFFF, name, imageUri, isConsumable, true)
+         this(parentServiceObject, NO_ID, name, imageUri, isConsumable, true)
       {
       }
       public SubProtocolObjectModel(ProtocolObjectModel parentServiceObject, string name, string imageUri, bool isConsumable, bool isRemovable) :
-         this(parentServiceObject, 0xFFFFFFFF, name, imageUri, isConsumable, isRemovable)
+         this(parentServiceObject, NO_ID, name, imageUri, isConsumable, isRemovable)
       {
       }
       /// <summary>

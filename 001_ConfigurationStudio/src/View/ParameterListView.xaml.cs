@@ -616,15 +616,15 @@ namespace ConfigurationStudio.View
 			object result = null;
 			// Only a UInt32 value with radix and data type set is formatted. Any other binding
 			// state shows nothing rather than throwing.
-			if (values != null && values.Count() == 3 && values[0] != DependencyProperty.UnsetValue && values[1] != DependencyProperty.UnsetValue && values[2] != DependencyProperty.UnsetValue && (values[0] is UInt32))
+			if (values != null && values.Count() == (int)ConverterParameters.LAST && values[(int)ConverterParameters.VALUE] != DependencyProperty.UnsetValue && values[(int)ConverterParameters.RADIX] != DependencyProperty.UnsetValue && values[(int)ConverterParameters.DATATYPE] != DependencyProperty.UnsetValue && (values[(int)ConverterParameters.VALUE] is UInt32))
 			{
 				try
 				{
 					// Radix and data type are cached for ConvertBack, which receives only the
 					// text. This instance therefore has to be used for one binding; if it were
 					// shared, the last Convert would decide how every edit is parsed.
-					_currentRadix = SafeConvert.ToInt32(values[1]);
-					_curDataType = (ConfigurationStudio.Model.DatabaseModel.DataTypes)values[2];
+					_currentRadix = SafeConvert.ToInt32(values[(int)ConverterParameters.RADIX]);
+					_curDataType = (ConfigurationStudio.Model.DatabaseModel.DataTypes)values[(int)ConverterParameters.DATATYPE];
 
 					switch (_curDataType)
 					{
@@ -635,11 +635,11 @@ namespace ConfigurationStudio.View
 								// The value keeps only its low 16 bits, read as signed. In hex it
 								// prints two's complement, so 0xFFFFFFFE shows as "FFFE", while
 								// decimal shows "-2".
-								result = string.Format("{0:X4}", (Int16)(UInt32)values[0]);
+								result = string.Format("{0:X4}", (Int16)(UInt32)values[(int)ConverterParameters.VALUE]);
 							}
 							else
 							{
-								result = string.Format("{0:D}", (Int16)(UInt32)values[0]);
+								result = string.Format("{0:D}", (Int16)(UInt32)values[(int)ConverterParameters.VALUE]);
 							}
 							break;
 						}
@@ -649,11 +649,11 @@ namespace ConfigurationStudio.View
 							{
 								// Values above 0xFFFF lose their upper bits. For example, 0x12345
 								// shows as "2345" in hex and 9029 in decimal.
-								result = string.Format("{0:X4}", (UInt16)(UInt32)values[0]);
+								result = string.Format("{0:X4}", (UInt16)(UInt32)values[(int)ConverterParameters.VALUE]);
 							}
 							else
 							{
-								result = string.Format("{0:D}", (UInt16)(UInt32)values[0]);
+								result = string.Format("{0:D}", (UInt16)(UInt32)values[(int)ConverterParameters.VALUE]);
 							}
 							break;
 						}

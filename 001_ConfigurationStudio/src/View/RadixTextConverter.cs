@@ -4,6 +4,7 @@ using System.Text;
 using System.Windows;
 using System.Windows.Data;
 using System.Globalization;
+using ConfigurationStudio.Controls;
 using static ConfigurationStudio.Model.DatabaseModel;
 
 namespace ConfigurationStudio.View
@@ -35,17 +36,17 @@ namespace ConfigurationStudio.View
         {
             // values = [value, int radix, data type]
             object retValue = null;
-            if (values != null && values.Count() == 3 &&
-                values[0] != DependencyProperty.UnsetValue &&
-                values[1] != DependencyProperty.UnsetValue &&
-                values[2] != DependencyProperty.UnsetValue)
+            if (values != null && values.Count() == (int)ConverterParameters.LAST &&
+                values[(int)ConverterParameters.VALUE] != DependencyProperty.UnsetValue &&
+                values[(int)ConverterParameters.RADIX] != DependencyProperty.UnsetValue &&
+                values[(int)ConverterParameters.DATATYPE] != DependencyProperty.UnsetValue)
             {
                 try
                 {
                     // A radix value of 1 selects hexadecimal; any other value shows the source
                     // value's own ToString text.
-                    _currentRadix = SafeConvert.ToInt32(values[1]);
-                    _curDataType = (DataTypes)values[2];
+                    _currentRadix = SafeConvert.ToInt32(values[(int)ConverterParameters.RADIX]);
+                    _curDataType = (DataTypes)values[(int)ConverterParameters.DATATYPE];
                     if (_currentRadix == 1) //hex
                     {
                         switch(_curDataType)
@@ -53,28 +54,28 @@ namespace ConfigurationStudio.View
                             case DataTypes.UInt8:
                                 // Hex width follows the type size, two digits per byte: 200 as
                                 // UInt8 gives "C8", 200 as UInt16 gives "00C8".
-                                retValue = String.Format("{0:X2}", SafeConvert.ToByte(values[0]));
+                                retValue = String.Format("{0:X2}", SafeConvert.ToByte(values[(int)ConverterParameters.VALUE]));
                                 break;
                             case DataTypes.Int8:
                                 // Signed values print their two's-complement bits, so -1 as Int8
                                 // gives "FF" and as Int16 gives "FFFF".
-                                retValue = String.Format("{0:X2}", SafeConvert.ToSByte(values[0]));
+                                retValue = String.Format("{0:X2}", SafeConvert.ToSByte(values[(int)ConverterParameters.VALUE]));
                                 break;
                             case DataTypes.UInt16:
-                                retValue = String.Format("{0:X4}", SafeConvert.ToUInt16(values[0]));
+                                retValue = String.Format("{0:X4}", SafeConvert.ToUInt16(values[(int)ConverterParameters.VALUE]));
                                 break;
                             case DataTypes.Int16:
-                                retValue = String.Format("{0:X4}", SafeConvert.ToInt16(values[0]));
+                                retValue = String.Format("{0:X4}", SafeConvert.ToInt16(values[(int)ConverterParameters.VALUE]));
                                 break;
                             case DataTypes.UInt32:
-                                retValue = String.Format("{0:X8}", SafeConvert.ToUInt32(values[0]));
+                                retValue = String.Format("{0:X8}", SafeConvert.ToUInt32(values[(int)ConverterParameters.VALUE]));
                                 break;
                             case DataTypes.Int32:
-                                retValue = String.Format("{0:X8}", SafeConvert.ToInt32(values[0]));
+                                retValue = String.Format("{0:X8}", SafeConvert.ToInt32(values[(int)ConverterParameters.VALUE]));
                                 break;
                             case DataTypes.Float:
                                 // Shows the float's raw bit pattern rather than its numeric value.
-                                byte []float4bytes = BitConverter.GetBytes(SafeConvert.ToSingle(values[0]));
+                                byte []float4bytes = BitConverter.GetBytes(SafeConvert.ToSingle(values[(int)ConverterParameters.VALUE]));
                                 if (BitConverter.IsLittleEndian)
                                     float4bytes.Reverse();
                                 retValue = String.Format("{0:X8}", BitConverter.ToUInt32(float4bytes, 0));
@@ -82,12 +83,12 @@ namespace ConfigurationStudio.View
                             default:
                                 // Any other data type gets hex with no fixed width, widened to 64
                                 // bits first.
-                                retValue = String.Format("{0:X}", SafeConvert.ToInt64(values[0]));
+                                retValue = String.Format("{0:X}", SafeConvert.ToInt64(values[(int)ConverterParameters.VALUE]));
                                 break;
                         }
                     }      
                     else
-                        retValue = values[0].ToString();
+                        retValue = values[(int)ConverterParameters.VALUE].ToString();
                 }
                 catch
                 {
@@ -110,8 +111,8 @@ namespace ConfigurationStudio.View
         {
             // All three slots are returned; slots never assigned stay null. Text that fails to
             // parse gives null instead, a failed conversion, so the edit is rejected.
-            object []ret = new object[3];
-            if (value != null && targetTypes != null && targetTypes.Count() == 3)
+            object []ret = new object[(int)ConverterParameters.LAST];
+            if (value != null && targetTypes != null && targetTypes.Count() == (int)ConverterParameters.LAST)
             {
                 try
                 {
@@ -122,34 +123,34 @@ namespace ConfigurationStudio.View
                         case DataTypes.UInt8:
                             // Hex text is parsed without a prefix at the width of the type, so
                             // "FF" as UInt8 gives 255.
-                            ret[0] = SafeConvert.ToByte((value as String), ((_currentRadix == 1) ? 16 : 10));
-                            ret[1] = _currentRadix;
-                            ret[2] = DataTypes.UInt8;
+                            ret[(int)ConverterParameters.VALUE] = SafeConvert.ToByte((value as String), ((_currentRadix == 1) ? 16 : 10));
+                            ret[(int)ConverterParameters.RADIX] = _currentRadix;
+                            ret[(int)ConverterParameters.DATATYPE] = DataTypes.UInt8;
                             break;
                         case DataTypes.Int8:
-                            ret[0] = SafeConvert.ToSByte((value as String), ((_currentRadix == 1) ? 16 : 10));
-                            ret[1] = _currentRadix;
-                            ret[2] = DataTypes.Int8;
+                            ret[(int)ConverterParameters.VALUE] = SafeConvert.ToSByte((value as String), ((_currentRadix == 1) ? 16 : 10));
+                            ret[(int)ConverterParameters.RADIX] = _currentRadix;
+                            ret[(int)ConverterParameters.DATATYPE] = DataTypes.Int8;
                             break;
                         case DataTypes.UInt16:
-                            ret[0] = SafeConvert.ToUInt16((value as String), ((_currentRadix == 1) ? 16 : 10));
-                            ret[1] = _currentRadix;
-                            ret[2] = DataTypes.UInt16;
+                            ret[(int)ConverterParameters.VALUE] = SafeConvert.ToUInt16((value as String), ((_currentRadix == 1) ? 16 : 10));
+                            ret[(int)ConverterParameters.RADIX] = _currentRadix;
+                            ret[(int)ConverterParameters.DATATYPE] = DataTypes.UInt16;
                             break;
                         case DataTypes.Int16:
-                            ret[0] = SafeConvert.ToInt16((value as String), ((_currentRadix == 1) ? 16 : 10));
-                            ret[1] = _currentRadix;
-                            ret[2] = DataTypes.Int16;
+                            ret[(int)ConverterParameters.VALUE] = SafeConvert.ToInt16((value as String), ((_currentRadix == 1) ? 16 : 10));
+                            ret[(int)ConverterParameters.RADIX] = _currentRadix;
+                            ret[(int)ConverterParameters.DATATYPE] = DataTypes.Int16;
                             break;
                         case DataTypes.UInt32:
-                            ret[0] = SafeConvert.ToUInt32((value as String), ((_currentRadix == 1) ? 16 : 10));
-                            ret[1] = _currentRadix;
-                            ret[2] = DataTypes.UInt32;
+                            ret[(int)ConverterParameters.VALUE] = SafeConvert.ToUInt32((value as String), ((_currentRadix == 1) ? 16 : 10));
+                            ret[(int)ConverterParameters.RADIX] = _currentRadix;
+                            ret[(int)ConverterParameters.DATATYPE] = DataTypes.UInt32;
                             break;
                         case DataTypes.Int32:
-                            ret[0] = SafeConvert.ToInt32((value as String), ((_currentRadix == 1) ? 16 : 10));
-                            ret[1] = _currentRadix;
-                            ret[2] = DataTypes.Int32;
+                            ret[(int)ConverterParameters.VALUE] = SafeConvert.ToInt32((value as String), ((_currentRadix == 1) ? 16 : 10));
+                            ret[(int)ConverterParameters.RADIX] = _currentRadix;
+                            ret[(int)ConverterParameters.DATATYPE] = DataTypes.Int32;
                             break;
                         case DataTypes.Float:
                             if (_currentRadix == 1) //hex
@@ -159,13 +160,13 @@ namespace ConfigurationStudio.View
                                 byte[] byte4bytes = BitConverter.GetBytes(SafeConvert.ToUInt32((value as String), ((_currentRadix == 1) ? 16 : 10)));
                                 if (BitConverter.IsLittleEndian)
                                     byte4bytes.Reverse();
-                                ret[0] = BitConverter.ToSingle(byte4bytes, 0);
+                                ret[(int)ConverterParameters.VALUE] = BitConverter.ToSingle(byte4bytes, 0);
                             }
                             else
-                                ret[0] = SafeConvert.ToSingle((value as String));
+                                ret[(int)ConverterParameters.VALUE] = SafeConvert.ToSingle((value as String));
 
-                            ret[1] = _currentRadix;
-                            ret[2] = DataTypes.Float;
+                            ret[(int)ConverterParameters.RADIX] = _currentRadix;
+                            ret[(int)ConverterParameters.DATATYPE] = DataTypes.Float;
                             break;
                         // Data types without a case return an array of nulls.
                         default:

@@ -101,7 +101,7 @@ namespace ConfigurationStudio.ViewModel
 				
 				if (this._database != null)
 				{
-					data = this._database.GetBytes(this.Address, 4);
+					data = this._database.GetBytes(this.Address + TX_COUNTER_OFFSET, 4);
 					
 					// Bytes are reversed when the host and device byte order differ, and
 					// used as read otherwise. With no online device they are always used as read.
@@ -131,7 +131,7 @@ namespace ConfigurationStudio.ViewModel
 				
 				if (this._database != null)
 				{
-					data = this._database.GetBytes((this.Address + 4), 4);
+					data = this._database.GetBytes((this.Address + RX_COUNTER_OFFSET), 4);
 					
 					if (((BitConverter.IsLittleEndian == true) && (this._database.OnlineDevice != null) && (this._database.OnlineDevice.DeviceEndianness == SolbeVo.Device_Discovery.SytarexDeviceEndianness.BIG_ENDIAN))
 					 || ((BitConverter.IsLittleEndian == false) && (this._database.OnlineDevice != null) && (this._database.OnlineDevice.DeviceEndianness == SolbeVo.Device_Discovery.SytarexDeviceEndianness.LITTLE_ENDIAN)))
@@ -159,7 +159,7 @@ namespace ConfigurationStudio.ViewModel
 				
 				if (this._database != null)
 				{
-					data = this._database.GetBytes((this.Address + 8), 4);
+					data = this._database.GetBytes((this.Address + RX_ERROR_COUNTER_OFFSET), 4);
 					
 					if (((BitConverter.IsLittleEndian == true) && (this._database.OnlineDevice != null) && (this._database.OnlineDevice.DeviceEndianness == SolbeVo.Device_Discovery.SytarexDeviceEndianness.BIG_ENDIAN))
 					 || ((BitConverter.IsLittleEndian == false) && (this._database.OnlineDevice != null) && (this._database.OnlineDevice.DeviceEndianness == SolbeVo.Device_Discovery.SytarexDeviceEndianness.LITTLE_ENDIAN)))
@@ -294,9 +294,9 @@ namespace ConfigurationStudio.ViewModel
 		{
 			byte[] buffer = new byte[4];
 			
-			if (this._database != null) this._database.SetBytes(this.Address 	  , buffer, true);
-			if (this._database != null) this._database.SetBytes(this.Address +  4 , buffer, true);
-			if (this._database != null) this._database.SetBytes(this.Address +  8 , buffer, true);
+			if (this._database != null) this._database.SetBytes(this.Address + TX_COUNTER_OFFSET, buffer, true);
+			if (this._database != null) this._database.SetBytes(this.Address + RX_COUNTER_OFFSET, buffer, true);
+			if (this._database != null) this._database.SetBytes(this.Address + RX_ERROR_COUNTER_OFFSET, buffer, true);
 		}
 		
 		private void MappedItemPropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -323,7 +323,7 @@ namespace ConfigurationStudio.ViewModel
 		
 		void HandleDatabaseDataChanged(DatabaseDataChangedEventArgs e)
 		{
-			Int32 temp = this.Address;
+			Int32 temp = this.Address + TX_COUNTER_OFFSET;
 			
 			// Half-open range overlap test: the field [temp, temp+4) against the change [Start,
 			// Start+NumBytes). For example, Address 100 and a 4-byte change at 102 give 100 < 106
@@ -333,14 +333,14 @@ namespace ConfigurationStudio.ViewModel
 				this.RaisePropertyChanged("TxCounter");
 			}
 			
-			temp = this.Address + 4;
+			temp = this.Address + RX_COUNTER_OFFSET;
 			
 			if ((temp < (e.StartAddress + e.NumBytes)) && (e.StartAddress < (temp + 4)))
 			{
 				this.RaisePropertyChanged("RxCounter");
 			}
 			
-			temp = this.Address + 8;
+			temp = this.Address + RX_ERROR_COUNTER_OFFSET;
 			
 			if ((temp < (e.StartAddress + e.NumBytes)) && (e.StartAddress < (temp + 4)))
 			{

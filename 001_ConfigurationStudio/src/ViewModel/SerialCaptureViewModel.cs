@@ -37,7 +37,7 @@ namespace ConfigurationStudio.ViewModel
             public readonly int thiszone = 0;
             public readonly uint sigfigs = 0;
             public readonly uint snaplen = 516;
-            public uint network = 147;
+            public uint network = LINKTYPE_USER0;
         }
 
         private class PCAPRecordHeader

@@ -73,7 +73,7 @@ namespace ConfigurationStudio.ViewModel
                         string value = setting.GetSettingValueString();
                         detailsList.Add(new KeyValuePair<string, string>(heading, value));
                     }
-                    else if (Id == 5 && heading == "Object Type")
+                    else if (Id == (uint)Model.SubProtocolObjectModel.SubProtocolObjectIds.SubItem && heading == "Object Type")
                     {
                         string value = _itemModel.Name;
                         detailsList.Add(new KeyValuePair<string, string>(heading, value));
