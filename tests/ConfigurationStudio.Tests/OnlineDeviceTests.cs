@@ -239,12 +239,14 @@ namespace ConfigurationStudio.Tests
             Func<uint> counted = () => BitConverter.ToUInt32(Read(device.OnlineDevice, StandInDevice.DiagnosticsOffset + 32, 4), 0);
 
             uint before = counted();
-            Assert.True(WaitFor(() => diagnostics.TxCounter > before));
+            Assert.True(WaitFor(() => diagnostics.TxCounter > before + 5));
             Assert.InRange(diagnostics.TxCounter, before, counted());
 
+            // Each read of the block counts, the test's own too: the device is read only once the
+            // view shows the reset.
             before = counted();
             diagnostics.ResetCounters.Execute(null);
-            Assert.True(WaitFor(() => counted() < before && diagnostics.TxCounter < before));
+            Assert.True(WaitFor(() => diagnostics.TxCounter < before && counted() < before));
 
             handler.GoOffline.Execute(device);
             Assert.Empty(device.Database.Diagnostics);
