@@ -22,10 +22,10 @@ namespace ConfigurationStudio
         /// Every shorter overload falls through to the full constructor; when omitted, isConsumable
         /// defaults to false and isRemovable and showInObjectDetails to true.
         /// </summary>
-        public SubNodeModel(NodeModel parentNode, uint id, string name) : this(parentNode, id, name, (string)null) { }
-        public SubNodeModel(NodeModel parentNode, uint id, string name, bool isConsumable) : this(parentNode, id, name, (string)null, isConsumable) { }
-        public SubNodeModel(NodeModel parentNode, uint id, string name, bool isConsumable, bool isRemovable) : this(parentNode, id, name, (string)null, isConsumable, isRemovable) { }
-        public SubNodeModel(NodeModel parentNode, uint id, string name, bool isConsumable, bool isRemovable, bool showInObjectDetails) : this(parentNode, id, name, (string)null, isConsumable, isRemovable, showInObjectDetails) { }
+        public SubNodeModel(NodeModel parentNode, uint id, string name) : this(parentNode, id, name, null) { }
+        public SubNodeModel(NodeModel parentNode, uint id, string name, bool isConsumable) : this(parentNode, id, name, null, isConsumable) { }
+        public SubNodeModel(NodeModel parentNode, uint id, string name, bool isConsumable, bool isRemovable) : this(parentNode, id, name, null, isConsumable, isRemovable) { }
+        public SubNodeModel(NodeModel parentNode, uint id, string name, bool isConsumable, bool isRemovable, bool showInObjectDetails) : this(parentNode, id, name, null, isConsumable, isRemovable, showInObjectDetails) { }
         public SubNodeModel(NodeModel parentNode, uint id, string name, string imageUri) : this(parentNode, id, name, imageUri, false) { }
         /// <summary>
         /// The only overload that sets a group, and the only one other than the full constructor
